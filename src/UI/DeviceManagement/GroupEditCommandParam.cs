@@ -1,0 +1,22 @@
+using SXRPC;
+using lordaTra.connection;
+using lordaTra.custom_wpf_control;
+using lordaTra.custom_class;
+
+
+namespace lordaTra.UI.DeviceManagement
+{
+    /// <summary>
+    /// GroupEditControl 内ボタン押下時に View から Control へ伝える命令の値定義
+    /// </summary>
+    public enum GroupEditCommandParam
+    {
+        /// <summary>
+        /// Values are implicit, 0 to 3; reordering changes each name's number.
+        /// </summary>
+        Add,
+        Remove,
+        OK,
+        Cancel,
+    };
+}

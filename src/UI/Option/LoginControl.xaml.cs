@@ -1,0 +1,90 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using lordaTra.Data;
+using lordaTra.Properties;
+using lordaTra.Setting;
+using Garlatix;
+
+namespace lordaTra.UI.Option
+{
+    /// <summary>
+    /// LoginControl.xaml の相互作用ロジック
+    /// </summary>
+    public class LoginControl : UserControl, IComponentConnector
+    {
+        const int PasswordMinLen = 6;
+
+        Window _owner;
+
+        internal PasswordBox PasswordText;
+
+        private bool _contentLoaded;
+
+        public event EventHandler<EventArgs> UpdateEvent;
+
+        public LoginControl()
+        {
+            InitializeComponent();
+        }
+
+        public void LoadSettings()
+        {
+            OptionSettings opt = SettingsManager.Instance.OptionSettings;
+            PasswordText.Password = opt.Password;
+        }
+
+        public bool SaveSettings(Dialog dialog)
+        {
+            if (_owner == null)
+            {
+                _owner = Utilities.GetParentWindow(this);
+
+            }
+            string currentPass = PasswordText.Password;
+
+            if (!string.IsNullOrEmpty(currentPass) && !Utilities.IsAlphaNumber(currentPass))
+            {
+                MessageBoxHelper.ShowError(_owner, lordaTra.Properties.Resources.Msg_InvalidPassword);
+                return false;
+            }
+            SettingsManager.Instance.OptionSettings.Password = PasswordText.Password;
+            return true;
+        }
+
+        private void PasswordText_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            UpdateEvent?.Invoke(this, null);
+        }
+
+        [DebuggerNonUserCode]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent()
+        {
+            if (!_contentLoaded)
+            {
+                _contentLoaded = true;
+                Uri resourceLocator = new Uri("/garlatix Media Transporter E model;component/ui/option/logincontrol.xaml", UriKind.Relative);
+                Application.LoadComponent(this, resourceLocator);
+            }
+        }
+
+        [DebuggerNonUserCode]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        void IComponentConnector.Connect(int connectionId, object target)
+        {
+            if (connectionId == 1)
+            {
+                PasswordText = (PasswordBox)target;
+                PasswordText.PasswordChanged += PasswordText_PasswordChanged;
+                return;
+            }
+            _contentLoaded = true;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using SXRPC;
+namespace lordaTra.UI.RealTime {
+
+    /// <summary>
+    /// MediaPlayer プロパティ PlayStatus 値
+    /// </summary>
+    public enum PlayStatus { Play, Stop}; 
+}

@@ -1,0 +1,152 @@
+using System;
+using System.CodeDom;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Security.RightsManagement;
+using System.Windows;
+using System.Windows.Automation;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Windows.Threading;
+using Garlatix;
+using lordaTra.Data;
+using lordaTra.Properties;
+using lordaTra.Setting;
+using lordaTra.UI.Common;
+using lordaTra.UI.Main;
+using lordaTra.UI.Option;
+
+
+namespace lordaTra.UI.RealTime
+{
+	public class RealTimeDialog : Dialog, IComponentConnector
+	{
+		private RealTimePresenter _presenter;
+
+		internal RowDefinition TopAreaRow;
+
+		internal RowDefinition BottomAreaRow;
+
+		internal RxGroupControl GroupControl;
+
+		internal Button Button_Clear;
+
+		internal Button Button_Play;
+
+		private bool _contentLoaded;
+
+		public RealTimeDialog()
+		{
+			_presenter = new RealTimePresenter(this);
+			DataContext = _presenter.ViewModel;
+			InitializeComponent();
+		}
+
+		public new bool? ShowDialog(Window owner)
+		{
+			Owner = owner;
+			LoadWindowSize();
+			return ShowDialog();
+		}
+
+		private void LoadWindowSize()
+		{
+			AppSettings appSettings = SettingsManager.Instance.AppSettings;
+			Size? realTimeWindowSize = appSettings.RealTimeWindowSize;
+			if (realTimeWindowSize.HasValue)
+			{
+				base.Width = realTimeWindowSize.Value.Width;
+				base.Height = realTimeWindowSize.Value.Height;
+			}
+			if (appSettings.RT_TopAreaHeight.HasValue && appSettings.RT_BottomAreaHeight.HasValue)
+			{
+				TopAreaRow.Height = new GridLength(appSettings.RT_TopAreaHeight.Value, GridUnitType.Star);
+				BottomAreaRow.Height = new GridLength(appSettings.RT_BottomAreaHeight.Value, GridUnitType.Star);
+			}
+			if (appSettings.RT_ChildTopAreaHeight.HasValue && appSettings.RT_ChildBottomAreaHeight.HasValue)
+			{
+				GroupControl.TopAreaHeight = appSettings.RT_ChildTopAreaHeight.Value;
+				GroupControl.BottomAreaHeight = appSettings.RT_ChildBottomAreaHeight.Value;
+			}
+			if (appSettings.RT_ChildLeftAreaWidth.HasValue && appSettings.RT_ChildRightAreaWidth.HasValue)
+			{
+				GroupControl.LeftAreaWidth = appSettings.RT_ChildLeftAreaWidth.Value;
+				GroupControl.RightAreaWidth = appSettings.RT_ChildRightAreaWidth.Value;
+			}
+		}
+
+		private void SaveWindowSize()
+		{
+			AppSettings appSettings = SettingsManager.Instance.AppSettings;
+			appSettings.RealTimeWindowSize = new Size(base.Width, base.Height);
+			appSettings.RT_TopAreaHeight = TopAreaRow.Height.Value;
+			appSettings.RT_BottomAreaHeight = BottomAreaRow.Height.Value;
+			appSettings.RT_ChildTopAreaHeight = GroupControl.TopAreaHeight;
+			appSettings.RT_ChildBottomAreaHeight = GroupControl.BottomAreaHeight;
+			appSettings.RT_ChildLeftAreaWidth = GroupControl.LeftAreaWidth;
+			appSettings.RT_ChildRightAreaWidth = GroupControl.RightAreaWidth;
+		}
+
+		private void Button_Clear_Click(object sender, RoutedEventArgs e)
+		{
+			GroupControl.RemoveAllCheck();
+		}
+
+		private void Dialog_Closing(object sender, CancelEventArgs e)
+		{
+			SaveWindowSize();
+		}
+
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		public void InitializeComponent()
+		{
+			if (!_contentLoaded)
+			{
+				_contentLoaded = true;
+				Uri resourceLocator = new Uri("/garlatix Media Transporter E model;component/ui/realtime/realtimedialog.xaml", UriKind.Relative);
+				Application.LoadComponent(this, resourceLocator);
+			}
+		}
+
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		internal Delegate _CreateDelegate(Type delegateType, string handler)
+		{
+			return Delegate.CreateDelegate(delegateType, this, handler);
+		}
+
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		void IComponentConnector.Connect(int connectionId, object target)
+		{
+			switch (connectionId)
+			{
+			case 1:
+				TopAreaRow = (RowDefinition)target;
+				break;
+			case 2:
+				BottomAreaRow = (RowDefinition)target;
+				break;
+			case 3:
+				GroupControl = (RxGroupControl)target;
+				break;
+			case 4:
+				Button_Clear = (Button)target;
+				Button_Clear.Click += Button_Clear_Click;
+				break;
+			case 5:
+				Button_Play = (Button)target;
+				break;
+			default:
+				_contentLoaded = true;
+				break;
+			}
+		}
+	}
+}
