@@ -27,6 +27,20 @@ namespace Garlatix
             NativeMethods.SetWindowCloseable(helper.Handle, isCloseable);
         }
         //--------------------------------------------------------------
+        /// <summary>
+        /// The window's top-left corner in WPF units.
+        /// </summary>
+        public static Point GetPosition(this Window window)
+        {
+            return new Point(window.Left, window.Top);
+        }
+        //--------------------------------------------------------------
+        public static void SetPosition(this Window window, Point position)
+        {
+            window.Left = position.X;
+            window.Top = position.Y;
+        }
+        //--------------------------------------------------------------
         private static class NativeMethods
         {
             //WinUser.h	ShowWindow() のコマンド.

@@ -88,7 +88,7 @@ namespace lordaTra.UI
         {
             // IsOnline is false when Source is null, so the short-circuit keeps Source from being
             // read then.
-            get => IsOnline && ( Source.AVStatus == AVStatus.Active );
+            get => IsOnline && ( Source.AVStatus == MvdsRpc.AvStatusId.Active );
         }
 
         public uint GroupNumber

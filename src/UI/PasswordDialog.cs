@@ -83,6 +83,7 @@ namespace lordaTra.UI
         {
             // Setting DialogResult on a modal dialog closes it and makes ShowDialog return true;
             // Enter reaches here too because the button is IsDefault.
+            Password = _passwordBox.Password;
             DialogResult = true;
         }
 

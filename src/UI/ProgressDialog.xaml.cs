@@ -1,4 +1,3 @@
-using lordaTra.Panels;
 using Garlatix;
 using System;
 using System.Threading.Tasks;

@@ -27,9 +27,9 @@ namespace lordaTra.UI.DeviceManagement
                 typeof(DeviceListControl),
                 new FrameworkPropertyMetadata(false, OnModeChanged));
 
-        public List<DeviceListItemModel> DeviceList
+        public System.Collections.ObjectModel.ObservableCollection<DeviceListItemModel> DeviceList
         {
-            get { return (List<DeviceListItemModel>)GetValue(DeviceListProperty); }
+            get { return (System.Collections.ObjectModel.ObservableCollection<DeviceListItemModel>)GetValue(DeviceListProperty); }
             set { SetValue(DeviceListProperty, value); }
         }
 

@@ -1,7 +1,3 @@
-using SXRPC;
-using lordaTra.connection;
-using lordaTra.custom_wpf_control;
-using lordaTra.custom_class;
 
 
 namespace lordaTra.UI.DeviceManagement

@@ -1,3 +1,4 @@
+using Garlatix;
 using lordaTra.Data;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using System.Windows.Input;
 
 
 #region SUG262704
-using lordaTra.UI.LogViewer.ControlCommandLog;
 #endregion
 
 

@@ -86,5 +86,14 @@ namespace lordaTra.UI.MainWindow
             // has no effect.
             PassBox.Focus();
         }
+
+        /// <summary>
+        /// PasswordBox.Password is not a dependency property, so the typed text is copied into
+        /// Password, whose binding hands it to the model.
+        /// </summary>
+        private void PassBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            Password = PassBox.Password;
+        }
     }
 }

@@ -15,15 +15,11 @@ namespace lordaTra.UI.Option
     /// <summary>
     /// LoginControl.xaml の相互作用ロジック
     /// </summary>
-    public class LoginControl : UserControl, IComponentConnector
+    public partial class LoginControl : UserControl
     {
         const int PasswordMinLen = 6;
 
         Window _owner;
-
-        internal PasswordBox PasswordText;
-
-        private bool _contentLoaded;
 
         public event EventHandler<EventArgs> UpdateEvent;
 
@@ -59,32 +55,6 @@ namespace lordaTra.UI.Option
         private void PasswordText_PasswordChanged(object sender, RoutedEventArgs e)
         {
             UpdateEvent?.Invoke(this, null);
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!_contentLoaded)
-            {
-                _contentLoaded = true;
-                Uri resourceLocator = new Uri("/garlatix Media Transporter E model;component/ui/option/logincontrol.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
-            }
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            if (connectionId == 1)
-            {
-                PasswordText = (PasswordBox)target;
-                PasswordText.PasswordChanged += PasswordText_PasswordChanged;
-                return;
-            }
-            _contentLoaded = true;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using lordaTra.Properties;
-using lordaTra.UI.Main;
 
 
 namespace lordaTra.UI.RealTime

@@ -1,4 +1,3 @@
-using SXRPC;
 namespace lordaTra.UI.RealTime {
 
     /// <summary>

@@ -17,27 +17,14 @@ using lordaTra.Data;
 using lordaTra.Properties;
 using lordaTra.Setting;
 using lordaTra.UI.Common;
-using lordaTra.UI.Main;
 using lordaTra.UI.Option;
 
 
 namespace lordaTra.UI.RealTime
 {
-	public class RealTimeDialog : Dialog, IComponentConnector
+	public partial class RealTimeDialog : Dialog
 	{
 		private RealTimePresenter _presenter;
-
-		internal RowDefinition TopAreaRow;
-
-		internal RowDefinition BottomAreaRow;
-
-		internal RxGroupControl GroupControl;
-
-		internal Button Button_Clear;
-
-		internal Button Button_Play;
-
-		private bool _contentLoaded;
 
 		public RealTimeDialog()
 		{
@@ -99,54 +86,6 @@ namespace lordaTra.UI.RealTime
 		private void Dialog_Closing(object sender, CancelEventArgs e)
 		{
 			SaveWindowSize();
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri resourceLocator = new Uri("/garlatix Media Transporter E model;component/ui/realtime/realtimedialog.xaml", UriKind.Relative);
-				Application.LoadComponent(this, resourceLocator);
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		internal Delegate _CreateDelegate(Type delegateType, string handler)
-		{
-			return Delegate.CreateDelegate(delegateType, this, handler);
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				TopAreaRow = (RowDefinition)target;
-				break;
-			case 2:
-				BottomAreaRow = (RowDefinition)target;
-				break;
-			case 3:
-				GroupControl = (RxGroupControl)target;
-				break;
-			case 4:
-				Button_Clear = (Button)target;
-				Button_Clear.Click += Button_Clear_Click;
-				break;
-			case 5:
-				Button_Play = (Button)target;
-				break;
-			default:
-				_contentLoaded = true;
-				break;
-			}
 		}
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using lordaTra.Data;
-using lordaTra.UI.Main;
 using Garlatix;
 
 namespace lordaTra.UI.RealTime

@@ -10,14 +10,8 @@ using lordaTra.Data;
 using lordaTra.Properties;
 using lordaTra.Setting;
 using lordaTra.UI.Common;
-using lordaTra.UI.ImageSetting.NumberingImageSetting;
-using lordaTra.UI.Main;
-using lordaTra.UI.RealTime.DevSerachForRealTime;
-using lordaTra.UI.Rpc.CmdHistory;
-using lordaTra.UI.Rpc.Poll;
 using lordaTra.UI.RpcCommandDialog;
 using Garlatix;
-using SXRPC;
 
 namespace lordaTra.UI.RealTime
 {
@@ -101,7 +95,7 @@ namespace lordaTra.UI.RealTime
             // online and stopped.
             ViewModel.ClearButtonEnabled = online && !broadcasting;
             ViewModel.GroupCtrlEnabled = online && !broadcasting;
-            ViewModel.Status = online ? (broadcasting ? PlayStatus.Playing : PlayStatus.Stop) : PlayStatus.Stop;
+            ViewModel.Status = online ? (broadcasting ? PlayStatus.Play : PlayStatus.Stop) : PlayStatus.Stop;
 
             // All checks are cleared first; a receiver is checked again below only if it is in the
             // selected transmitter's group.

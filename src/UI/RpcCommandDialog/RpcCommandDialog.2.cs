@@ -1,4 +1,3 @@
-using lordaTra.Code.DateTimeUtilitys;
 
 namespace lordaTra.UI.RpcCommandDialog
 {

@@ -1,6 +1,5 @@
 using lordaTra.Data;
 using Garlatix;
-using lordaTra.Panels;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -259,7 +259,7 @@ namespace lordaTra.UI.RpcCommandDialog
         private TransferStatus ConvertTransferStatus(SxRpcResultCode result)
         {
             TransferStatus status = TransferStatus.Error;
-            if (result == SxRpcResultCode.Ok)
+            if (result == SxRpcResultCode.Success)
             {
                 status = TransferStatus.Complete;
             }
@@ -687,7 +687,7 @@ namespace lordaTra.UI.RpcCommandDialog
                         }
                     }
                     break;
-                case SxRpcCommand.Authorization:
+                case SxRpcCommand.BasicAuthorization:
                     // Marshaled to the dispatcher because authorization handling can show a modal
                     // dialog.
                     _dialog.Dispatcher.Invoke(() =>
@@ -695,14 +695,14 @@ namespace lordaTra.UI.RpcCommandDialog
                         AuthoResponseRecieved(e.Node, status);
                     });
                     break;
-                // MonitorPowerOn responses are handled for both the on and off commands.
-                case SxRpcCommand.MonitorPowerOn:
+                // CECControl responses are handled for both the on and off commands.
+                case SxRpcCommand.CECControl:
                     if (_command != Command.MonitorPowerON && _command != Command.MonitorPowerOFF) { break; }
 
                     UpdateStatus(e.Node.MacAddr, status);
                     StartNextDeviceJob();
                     break;
-                case SxRpcCommand.SetNode:
+                case SxRpcCommand.SetNodeSource:
                     if (_command != Command.RealTimeON)  { break; }
 
                     if (e.Result == TransferStatus.Complete)
@@ -729,8 +729,8 @@ namespace lordaTra.UI.RpcCommandDialog
                     // 送信先反映確認
                     StartNextDeviceJob();
                     break;
-                case SxRpcCommand.SyncTime:
-                case SxRpcCommand.GetTime:
+                case SxRpcCommand.SetSystemTime:
+                case SxRpcCommand.SetTimeInfoPacket:
                     if (_command != Command.SyncTime) { break; }
 
                     UpdateStatus(e.Node.MacAddr, status);

@@ -1,5 +1,3 @@
-using SXRPC;
-using lordaTra.connection;
 
 
 namespace lordaTra.UI.DeviceManagement.AddDevice

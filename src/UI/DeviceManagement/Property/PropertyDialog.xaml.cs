@@ -53,7 +53,7 @@ namespace lordaTra.UI.DeviceManagement.Property
         /// <summary>
         /// SaveFileDialog filters take the form "description|pattern".
         /// </summary>
-        private static string CSVFileFilter = Resources.CSVFilterText + "|*.csv";
+        private static string CSVFileFilter = Properties.Resources.CSVFilterText + "|*.csv";
 
         //==================== INI keys
         private static string SECTION_SERVICE_STATUS = "Service Status";
@@ -84,7 +84,7 @@ namespace lordaTra.UI.DeviceManagement.Property
 
         private void SetTitle()
         {
-            this.Title = string.Format(Resources.Title_Property, _deviceModel.Name);
+            this.Title = string.Format(Properties.Resources.Title_Property, _deviceModel.Name);
         }
 
         private void SetStartupPosition(int index)
@@ -166,17 +166,17 @@ namespace lordaTra.UI.DeviceManagement.Property
             switch (status)
             {
                 case PropertyReloadStatus.IsProcessing:
-                    message = Resources.Property_GetStatusProcessing;
+                    message = Properties.Resources.Property_GetStatusProcessing;
                     saveEnabled = false;
                     reloadEnabled = false;
                     break;
 
                 case PropertyReloadStatus.OK:
-                    message = string.Format(Resources.Property_GetStatusCompleted, DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
+                    message = string.Format(Properties.Resources.Property_GetStatusCompleted, DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
                     break;
 
                 case PropertyReloadStatus.Failed:
-                    message = Resources.Property_GetStatusFailed;
+                    message = Properties.Resources.Property_GetStatusFailed;
                     saveEnabled = false;
                     break;
             }
@@ -197,12 +197,12 @@ namespace lordaTra.UI.DeviceManagement.Property
             string nodeName = this.NameText.Text;
             if (string.IsNullOrEmpty(nodeName))
             {
-                MessageBoxHelper.ShowWarning(this, Resources.Msg_EmptyDeviceName);
+                MessageBoxHelper.ShowWarning(this, Properties.Resources.Msg_EmptyDeviceName);
                 return false;
             }
             if (!DeviceManager.Instance.CanSetName(nodeName, _deviceModel.Source))
             {
-                MessageBoxHelper.ShowWarning(this, string.Format(Resources.Msg_DuplicateDeviceName, nodeName));
+                MessageBoxHelper.ShowWarning(this, string.Format(Properties.Resources.Msg_DuplicateDeviceName, nodeName));
                 return false;
             }
 
@@ -261,13 +261,13 @@ namespace lordaTra.UI.DeviceManagement.Property
             }
 
             // Summary
-            this._displayItems.Add(new PropertyItem(string.Empty, Resources.DeviceModel, _deviceModel.ModelName));
+            this._displayItems.Add(new PropertyItem(string.Empty, Properties.Resources.DeviceModel, _deviceModel.ModelName));
             // Summary rows come from the device model, not from the response.
-            this._displayItems.Add(new PropertyItem(string.Empty, Resources.Header_Version, _deviceModel.Source.Version));
-            this._displayItems.Add(new PropertyItem(string.Empty, Resources.MACAddress, _deviceModel.Source.MACAddress));
-            this._displayItems.Add(new PropertyItem(string.Empty, Resources.IPAddress, _deviceModel.Source.IPAddress));
-            this._displayItems.Add(new PropertyItem(string.Empty, Resources.Header_HostName, _deviceModel.Source.HostName));
-            this._displayItems.Add(new PropertyItem(string.Empty, Resources.Header_Uptime, _deviceModel.Source.Uptime.ToString()));
+            this._displayItems.Add(new PropertyItem(string.Empty, Properties.Resources.Header_Version, _deviceModel.Source.Version));
+            this._displayItems.Add(new PropertyItem(string.Empty, Properties.Resources.MACAddress, _deviceModel.Source.MACAddress));
+            this._displayItems.Add(new PropertyItem(string.Empty, Properties.Resources.IPAddress, _deviceModel.Source.IPAddress));
+            this._displayItems.Add(new PropertyItem(string.Empty, Properties.Resources.Header_HostName, _deviceModel.Source.HostName));
+            this._displayItems.Add(new PropertyItem(string.Empty, Properties.Resources.Header_Uptime, _deviceModel.Source.Uptime.ToString()));
 
             // 抜粋アイテム
             foreach (var item in this._internalItems)
@@ -326,13 +326,13 @@ namespace lordaTra.UI.DeviceManagement.Property
                         stream.WriteLine($"{item.Key}, {item.Value}");
                     }
                 }
-                MessageBoxHelper.ShowInformation(this, Resources.Msg_ExportComplete);
+                MessageBoxHelper.ShowInformation(this, Properties.Resources.Msg_ExportComplete);
             }
             catch
             {
                 // Any exception, including a path or access error, ends here and only a message is
                 // shown.
-                MessageBoxHelper.ShowInformation(this, Resources.Msg_ExportFailed);
+                MessageBoxHelper.ShowInformation(this, Properties.Resources.Msg_ExportFailed);
             }
         }
 
@@ -411,7 +411,7 @@ namespace lordaTra.UI.DeviceManagement.Property
         {
             // Responses for every device and command arrive here; only node status replies are
             // handled.
-            if (e.Command == SxRpcCommand.RpcGetNodeStatus)
+            if (e.Command == SxRpcCommand.GetNodeStatus)
             {
                 // The target device is found by comparing its stored MAC string with
                 // MacAddr.ToString(); any format difference means the reply is ignored.
