@@ -47,7 +47,6 @@ namespace MvdsRpc
         public event EventHandler<InformationPacketEventArgs> informationPacketReceiveEvent;
 
         private UdpClient _client;
-        private volatile bool _stopped;
 
         internal InformationPacketListener()
         {
@@ -76,19 +75,8 @@ namespace MvdsRpc
             }
 
             _client = client;
-            _stopped = false;
             var thread = new Thread(ReceiveLoop) { IsBackground = true, Name = "InformationPacketListener" };
             thread.Start(_client);
-        }
-
-        /// <summary>
-        /// Closes the socket, which ends the receive thread.
-        /// </summary>
-        internal void Stop()
-        {
-            _stopped = true;
-            _client?.Close();
-            _client = null;
         }
 
         private void ReceiveLoop(object state)
@@ -108,7 +96,6 @@ namespace MvdsRpc
                 }
                 catch (SocketException)
                 {
-                    if (_stopped || client.Client == null) return;
                     continue;
                 }
 
