@@ -4,39 +4,20 @@ using System.Windows.Input;
 namespace Garlatix
 {
     /// <summary>
-    /// Command that runs a delegate. WPF asks CanExecute again whenever CommandManager suggests a
-    /// requery (input, focus changes, InvalidateRequerySuggested).
+    /// Command that runs a delegate with the CommandParameter as it is.
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action<object> _execute;
-        private readonly Func<object, bool> _canExecute;
-
         public RelayCommand(Action<object> execute, Func<object, bool> canExecute = null)
+            : base(execute, canExecute)
         {
-            _execute = execute;
-            _canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return _canExecute == null || _canExecute(parameter);
-        }
-
-        public void Execute(object parameter)
-        {
-            _execute(parameter);
         }
     }
 
     /// <summary>
     /// Command with a typed parameter. A null or missing CommandParameter arrives as default(T).
+    /// WPF asks CanExecute again whenever CommandManager suggests a requery (input, focus
+    /// changes, InvalidateRequerySuggested).
     /// </summary>
     public class RelayCommand<T> : ICommand
     {
