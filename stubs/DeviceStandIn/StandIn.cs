@@ -20,7 +20,8 @@ namespace DeviceStandIn
         private bool _disposed;
 
         /// <summary>
-        /// Guards every device's state.
+        /// Guards every device's state; the devices' own accessors take it too (it is
+        /// re-entrant).
         /// </summary>
         internal object Lock { get; } = new object();
 
@@ -110,7 +111,7 @@ namespace DeviceStandIn
             lock (Lock)
             {
                 if (_disposed) return;
-                texts = _devices.Select(d => d.PacketTextUnlocked()).ToArray();
+                texts = _devices.Select(d => d.PacketText()).ToArray();
             }
 
             var target = new IPEndPoint(IPAddress.Loopback, Wire.InformationPort);
@@ -153,17 +154,17 @@ namespace DeviceStandIn
 
                     case nameof(SxRpcCommand.GetNodeList):
                         var members = new List<StandInDevice> { device };
-                        if (device.GroupUnlocked != 0)
+                        if (device.Group != 0)
                         {
-                            members.AddRange(_devices.Where(d => d != device && d.GroupUnlocked == device.GroupUnlocked));
+                            members.AddRange(_devices.Where(d => d != device && d.Group == device.Group));
                         }
-                        body = string.Join("\n\n", members.Select(d => d.PacketTextUnlocked()));
+                        body = string.Join("\n\n", members.Select(d => d.PacketText()));
                         return 200;
 
                     case nameof(SxRpcCommand.CECControl):
                         if (!query.TryGetValue("cmd", out value) || (value != "ON" && value != "OFF")) return 400;
                         if (!device.HasMonitor) return 409;
-                        device.MonitorOnUnlocked = value == "ON";
+                        device.MonitorOn = value == "ON";
                         return 200;
 
                     case nameof(SxRpcCommand.SetNodeSource):
@@ -171,12 +172,12 @@ namespace DeviceStandIn
                         if (!query.TryGetValue("tx", out value) || !MacAddress.TryParse(value, out mac)) return 400;
                         var tx = _devices.FirstOrDefault(d => d.IsTransmitter && d.Mac == mac.ToString());
                         if (tx == null || device.IsTransmitter) return 409;
-                        device.GroupUnlocked = tx.GroupUnlocked;
+                        device.Group = tx.Group;
                         return 200;
 
                     case nameof(SxRpcCommand.DeleteNode):
                         if (device.IsTransmitter) return 409;
-                        device.GroupUnlocked = 0;
+                        device.Group = 0;
                         return 200;
 
                     case nameof(SxRpcCommand.SetSystemTime):
@@ -186,7 +187,7 @@ namespace DeviceStandIn
                         {
                             return 400;
                         }
-                        device.ClockUnlocked = time;
+                        device.Clock = time;
                         return 200;
 
                     case nameof(SxRpcCommand.SetTimeInfoPacket):
@@ -201,7 +202,7 @@ namespace DeviceStandIn
                             return 400;
                         }
                         var wall = DateTimeOffset.FromUnixTimeSeconds(utc).UtcDateTime.AddMinutes(tz);
-                        device.ClockUnlocked = DateTime.SpecifyKind(wall, DateTimeKind.Unspecified);
+                        device.Clock = DateTime.SpecifyKind(wall, DateTimeKind.Unspecified);
                         return 200;
 
                     default:
@@ -212,16 +213,16 @@ namespace DeviceStandIn
 
         private static string StatusText(StandInDevice device)
         {
-            bool video = device.IsTransmitter || device.GroupUnlocked != 0;
+            bool video = device.IsTransmitter || device.Group != 0;
             return "[Monitor Status]\n"
                 + "Link Status=" + (device.HasMonitor ? "Connected" : "Disconnected") + "\n"
-                + "Power=" + (device.MonitorOnUnlocked ? "On" : "Off") + "\n"
+                + "Power=" + (device.MonitorOn ? "On" : "Off") + "\n"
                 + "[Service Status]\n"
                 + "Video=" + (video ? "Active" : "Stopped") + "\n"
                 + "Audio=" + (video ? "Active" : "Stopped") + "\n"
                 + "[System]\n"
-                + "Time=" + device.ClockUnlocked.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "\n"
-                + "Firmware=" + device.FirmwareUnlocked + "\n";
+                + "Time=" + device.Clock.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "\n"
+                + "Firmware=" + device.Firmware + "\n";
         }
 
         /// <summary>

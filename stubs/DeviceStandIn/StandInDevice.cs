@@ -34,11 +34,13 @@ namespace DeviceStandIn
         public uint Group
         {
             get { lock (_owner.Lock) return _group; }
+            internal set { lock (_owner.Lock) _group = value; }
         }
 
         public bool MonitorOn
         {
             get { lock (_owner.Lock) return _monitorOn; }
+            internal set { lock (_owner.Lock) _monitorOn = value; }
         }
 
         /// <summary>
@@ -47,6 +49,7 @@ namespace DeviceStandIn
         public DateTime Clock
         {
             get { lock (_owner.Lock) return DateTime.Now + _clockOffset; }
+            internal set { lock (_owner.Lock) _clockOffset = value - DateTime.Now; }
         }
 
         public string Firmware
@@ -70,32 +73,10 @@ namespace DeviceStandIn
             _clockOffset = new DateTime(2000, 1, 1) - DateTime.Now;
         }
 
-        // The members below are used by StandIn while it holds its lock.
-
-        internal uint GroupUnlocked
-        {
-            get => _group;
-            set => _group = value;
-        }
-
-        internal bool MonitorOnUnlocked
-        {
-            get => _monitorOn;
-            set => _monitorOn = value;
-        }
-
-        internal DateTime ClockUnlocked
-        {
-            get => DateTime.Now + _clockOffset;
-            set => _clockOffset = value - DateTime.Now;
-        }
-
-        internal string FirmwareUnlocked => _firmware;
-
         /// <summary>
         /// The information packet text, also one block of a GetNodeList answer.
         /// </summary>
-        internal string PacketTextUnlocked()
+        internal string PacketText()
         {
             return "Mac=" + Mac + "\n"
                 + "Ip=" + Address + "\n"
