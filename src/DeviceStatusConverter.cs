@@ -23,6 +23,7 @@ namespace lordaTra
 
                 switch (status)
                 {
+                case TransferStatus.Idle:
                 case TransferStatus.WaitForTransfer:
                     statusText = Properties.Resources.Status_Waiting;
                     break;
@@ -63,7 +64,7 @@ namespace lordaTra
                 case TransferStatus.WaitCheck:
                     statusText = Properties.Resources.Status_WaitCheck;
                     break;
-                // Idle, Error and every other status without a case here show the generic failure
+                // Error and every other status without a case here show the generic failure
                 // text. A new status needs a case here and in StatusImageConverter, whose default
                 // shows the progress icon instead.
                 default:

@@ -77,6 +77,12 @@ namespace lordaTra.Tests
             Assert.True(_dm.RemoveDeviceGroup("C"));
             Assert.Equal(new[] { "B2", "A" }, Ordered());
             Assert.Equal(new long[] { 0, 1 }, _dm.GetAllGroups().Select(g => g.SortIndex).OrderBy(i => i));
+
+            // A group that keeps its own Id moves the next Id past it, so a new group gets a free key.
+            var groups = new DeviceGroupCollection();
+            groups.Add(new DeviceGroup("restored") { Id = 1 });
+            groups.Add(new DeviceGroup("new"));
+            Assert.Equal(2, groups.Collection.Single(g => g.Name == "new").Id);
         }
 
         [Fact]

@@ -52,7 +52,7 @@ namespace lordaTra.Data
         /// </summary>
         public T this[int index]
         {
-            get { return Collection[index]; }
+            get { return ((Collection<T>)Collection)[index]; }
             set
             {
                 // Items are never replaced in place. Use Remove and then Insert.
@@ -207,7 +207,7 @@ namespace lordaTra.Data
             lock (this.Collection)
             {
                 // Rejects null, a positive Id already present, or an item IsDuplicated flags. A
-                // positive Id not yet present is kept, and NextId is left unchanged.
+                // positive Id not yet present is kept, and NextId moves past it.
                 if (item == null || ((0 < item.Id) && this.Collection.Contains(item.Id)) ||
                     this.IsDuplicated(item)
                     )
@@ -220,6 +220,7 @@ namespace lordaTra.Data
                 {
                     (item as IIdentifiable).Id = this.NextId++;
                 }
+                this.NextId = Math.Max(this.NextId, item.Id + 1);
 
                 // The index must be 0 to Count, otherwise it throws before OnCollectionChanged.
                 this.Collection.Insert(index, item);

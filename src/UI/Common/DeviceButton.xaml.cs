@@ -19,8 +19,8 @@ namespace lordaTra.UI.Common
         }
 
         /// <summary>
-        /// The DeviceModel setter detaches from the old model before storing the new one, so each
-        /// model is attached only once through OnDeviceChanged.
+        /// OnDeviceChanged detaches from the old model before this attaches to the new one, so
+        /// each model is attached only once, however DeviceModel is set.
         /// </summary>
         private void UpdateDevice()
         {
@@ -34,6 +34,10 @@ namespace lordaTra.UI.Common
         {
             if (obj is DeviceButton temp)
             {
+                if (e.OldValue is DeviceViewModel oldModel)
+                {
+                    oldModel.PropertyChanged -= temp.DeviceModel_PropertyChanged;
+                }
                 temp.UpdateDevice();
             }
         }
@@ -52,7 +56,7 @@ namespace lordaTra.UI.Common
             }
 
             // With DeviceModel null, the lifted comparison is true, so in RealTime a button
-            // without a model is blocked.
+            // without a model is blocked. Elsewhere a button without a model is let through.
             bool isGroupJoin = DeviceModel?.GroupStatus != GroupStatus.NoGroup;
             // RealTime blocks any device whose GroupStatus is not NoGroup. Management blocks on
             // IsGroupJoined instead.
@@ -68,14 +72,14 @@ namespace lordaTra.UI.Common
             if (UsedPlace == DeviceButtonPlace.Management)
             {
                 // 장비 관리
-                if (DeviceModel.IsGroupJoined)
+                if (DeviceModel?.IsGroupJoined == true)
                 {
                     e.Handled = true;
                     return;
                 }
             }
 
-            if (DeviceModel.IsSelected && DeviceModel.Root == DeviceViewModel.SelectRoot.Group)
+            if (DeviceModel?.IsSelected == true && DeviceModel.Root == DeviceViewModel.SelectRoot.Group)
             {
                 e.Handled = true;
                 return;
@@ -116,7 +120,7 @@ namespace lordaTra.UI.Common
         {
             if (sender is ToggleButton button)
             {
-                DeviceModel.ChangeSelectState(button.IsChecked.Value, DeviceViewModel.SelectRoot.Self);
+                DeviceModel?.ChangeSelectState(button.IsChecked.Value, DeviceViewModel.SelectRoot.Self);
                 RoutedEventArgs args = new RoutedEventArgs(ToggleChangedEvent);
                 RaiseEvent(args);
             }
@@ -145,17 +149,13 @@ namespace lordaTra.UI.Common
 
         #region DeviceModel :: Dependency Property '_DeviceModel'
         // 이 바인딩에 영향을 받고자 한다면, 선언할 때 아래 줄과 같이 하면 된다.
-        public static RoutedEvent ToggleChangedEvent = EventManager.RegisterRoutedEvent(nameof(ToggleChanged), RoutingStrategy.Tunnel, typeof(RoutedEventHandler), typeof(DeviceButton));
+        public static RoutedEvent ToggleChangedEvent = EventManager.RegisterRoutedEvent(nameof(ToggleChanged), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DeviceButton));
 
         public DeviceViewModel DeviceModel
         {
             get { return (DeviceViewModel)GetValue(DeviceModelProperty); }
             set
             {
-                if(DeviceModel != null)
-                {
-                    DeviceModel.PropertyChanged -= DeviceModel_PropertyChanged;
-                }
                 SetValue(DeviceModelProperty, value);
             }
         }

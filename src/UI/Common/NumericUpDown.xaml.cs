@@ -145,7 +145,7 @@ namespace lordaTra.UI.Common
         public static readonly DependencyProperty HorizontalTextAlignmentProperty
             = DependencyProperty.Register("HorizontalTextAlignment",
                   typeof(HorizontalAlignment), typeof(NumericUpDown),
-                  new PropertyMetadata(HorizontalAlignment.Left));
+                  new PropertyMetadata(HorizontalAlignment.Left, OnTextAlignmentChanged));
 
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace lordaTra.UI.Common
         public static readonly DependencyProperty VerticalTextAlignmentProperty
             = DependencyProperty.Register("VerticalTextAlignment",
                   typeof(VerticalAlignment), typeof(NumericUpDown),
-                  new PropertyMetadata(VerticalAlignment.Top));
+                  new PropertyMetadata(VerticalAlignment.Top, OnTextAlignmentChanged));
 
         //--------------------------------------------------
         //  Public Properties
@@ -237,9 +237,6 @@ namespace lordaTra.UI.Common
             set
             {
                 SetValue(HorizontalTextAlignmentProperty, value);
-                // Only this CLR setter copies the alignment to the text box. Values set through
-                // bindings or styles go through SetValue directly and skip this line.
-                this.ValueTextBox.HorizontalContentAlignment = value;
             }
         }
 
@@ -249,7 +246,6 @@ namespace lordaTra.UI.Common
             set
             {
                 SetValue(VerticalTextAlignmentProperty, value);
-                this.ValueTextBox.VerticalContentAlignment = value;
             }
         }
 
@@ -355,6 +351,17 @@ namespace lordaTra.UI.Common
         }
 
 
+        private static void OnTextAlignmentChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            if (obj is NumericUpDown numericupdown)
+            {
+                // Copies both alignments to the text box, however they were set.
+                numericupdown.ValueTextBox.HorizontalContentAlignment = numericupdown.HorizontalTextAlignment;
+                numericupdown.ValueTextBox.VerticalContentAlignment = numericupdown.VerticalTextAlignment;
+            }
+        }
+
+
         //--------------------------------------------------
         //  Private Methods
         //--------------------------------------------------
@@ -439,14 +446,15 @@ namespace lordaTra.UI.Common
         {
             string val = this.ValueTextBox.Text;
 
-            // TryParse writes 0 on failure, replacing the -1. Empty or overflowing text, such as
-            // "99999999999", becomes 0 and is then clamped, so with MinValue 1 it yields 1.
-            int i = -1;
-            int.TryParse(val, out i);
+            // TryParse writes 0 on failure, replacing the -1, so empty text becomes 0 and is then
+            // clamped. Parsing as long lets text above the int range, such as "9999999999", clamp
+            // to MaxValue.
+            long i = -1;
+            long.TryParse(val, out i);
             i = (i < MinValue) ? MinValue : i;
             i = (i > MaxValue) ? MaxValue : i;
 
-            return i;
+            return (int)i;
         }
 
         private void ValueTextChanged()

@@ -23,9 +23,8 @@ namespace lordaTra.UI.Common
         }
 
         /// <summary>
-        /// Each call attaches one more handler. The GroupModel setter therefore detaches from the
-        /// old model before storing the new one, and OnGroupChanged then attaches to the new one
-        /// here.
+        /// Each call attaches one more handler. OnGroupChanged therefore detaches from the old
+        /// model first, however GroupModel is set, and then attaches to the new one here.
         /// </summary>
         private void UpdateGroup()
         {
@@ -39,6 +38,10 @@ namespace lordaTra.UI.Common
         {
             if (obj is RxGroupButton temp)
             {
+                if (e.OldValue is GroupViewModel oldModel)
+                {
+                    oldModel.PropertyChanged -= temp.GroupModel_PropertyChanged;
+                }
                 temp.UpdateGroup();
             }
         }
@@ -108,17 +111,13 @@ namespace lordaTra.UI.Common
 
         #region GroupModel :: Dependency Property '_GroupModel'
         // 이 바인딩에 영향을 받고자 한다면, 선언할 때 아래 줄과 같이 하면 된다.
-        public static RoutedEvent ToggleChangedEvent = EventManager.RegisterRoutedEvent(nameof(ToggleChanged), RoutingStrategy.Tunnel, typeof(RoutedEventHandler), typeof(RxGroupButton));
+        public static RoutedEvent ToggleChangedEvent = EventManager.RegisterRoutedEvent(nameof(ToggleChanged), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(RxGroupButton));
 
         public GroupViewModel GroupModel
         {
             get { return (GroupViewModel)GetValue(GroupModelProperty); }
             set
             {
-                if (GroupModel != null)
-                {
-                    GroupModel.PropertyChanged -= GroupModel_PropertyChanged;
-                }
                 SetValue(GroupModelProperty, value);
             }
         }

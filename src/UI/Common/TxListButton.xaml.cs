@@ -18,13 +18,6 @@ namespace lordaTra.UI.Common
             get { return (DeviceViewModel)GetValue(DeviceModelProperty); }
             set
             {
-                // Detaches the previous view model so its IsSelected changes no longer move this
-                // button.
-                if (DeviceModel != null)
-                {
-                    DeviceModel.PropertyChanged -= DeviceModel_PropertyChanged;
-                }
-
                 SetValue(DeviceModelProperty, value);
             }
         }
@@ -66,6 +59,14 @@ namespace lordaTra.UI.Common
             var btn = obj as TxListButton;
             if (btn != null)
             {
+                // Detaches the previous view model so its IsSelected changes no longer move this
+                // button.
+                var oldModel = e.OldValue as DeviceViewModel;
+                if (oldModel != null)
+                {
+                    oldModel.PropertyChanged -= btn.DeviceModel_PropertyChanged;
+                }
+
                 btn.UpdateDevice();
             }
         }

@@ -114,6 +114,14 @@ namespace lordaTra.UI.Common
         {
             if (obj is RxGroupControl temp)
             {
+                // Old groups are detached before UpdateGroupList attaches the new ones.
+                if (e.OldValue is List<GroupViewModel> oldList)
+                {
+                    foreach (var group in oldList)
+                    {
+                        group.PropertyChanged -= temp.GroupModel_PropertyChanged;
+                    }
+                }
                 temp.UpdateGroupList();
             }
         }
@@ -219,15 +227,6 @@ namespace lordaTra.UI.Common
             get { return (List<GroupViewModel>)GetValue(GroupListProperty); }
             set
             {
-                // Old groups are detached before the new list is stored, and OnGroupListChanged
-                // then attaches the new ones.
-                if (GroupList != null)
-                {
-                    foreach (var group in GroupList)
-                    {
-                        group.PropertyChanged -= GroupModel_PropertyChanged;
-                    }
-                }
                 SetValue(GroupListProperty, value);
             }
         }

@@ -63,11 +63,15 @@ namespace lordaTra.UI.DeviceManagement
             var devMgr = DeviceManager.Instance;
 
             // The device list is saved on every close, whether or not any tab reports a change.
-            devMgr.Save(null);
+            bool saved = devMgr.Save(null);
+            if (!saved)
+            {
+                MessageBoxHelper.ShowError(this, Properties.Resources.Msg_ExportFailed);
+            }
 
-            // The service is told only if at least one tab reports a change. It receives the path
-            // from GetSavePath.
-            if (DeviceCtrl.Updated || GroupCtrl.Updated || MgrCtrl.Updated)
+            // The service is told only if the file was saved and at least one tab reports a
+            // change. It receives the path from GetSavePath.
+            if (saved && (DeviceCtrl.Updated || GroupCtrl.Updated || MgrCtrl.Updated))
             {
                 // using disposes the client after the single call.
                 using (NotificationClient wcfClient = new NotificationClient())

@@ -79,21 +79,22 @@ namespace lordaTra.UI.DeviceManagement.AddDevice
             IEnumerable<Device> devices = DeviceManager.Instance.GetAllDevices();
             foreach (MvdsRpc.NodeInfo node in nodes)
             {
-                // A node is listed only if it is a target node and its MAC address string matches
-                // neither a registered device nor a row already in the list.
-                if (DeviceManager.Instance.IsTargetNode(node)
-                        && (false == devices.Any(dev => string.Compare(node.MacAddr.ToString(), dev.MACAddress.ToString()) == 0))
-                        && (false == ViewModel.DeviceList.Any(dev => string.Compare(node.MacAddr.ToString(), dev.Source.MACAddress.ToString()) == 0)))
-                {
-                    // Invoke runs the add on the dialog's thread and waits for it. Later nodes in
-                    // the same batch therefore see this row in the duplicate check above.
-                    _dialog.Dispatcher.Invoke(
-                        () =>
+                // Invoke runs the check and the add on the dialog's thread, which also clears the
+                // list, and waits for it. Later nodes in the same batch therefore see this row in
+                // the duplicate check.
+                _dialog.Dispatcher.Invoke(
+                    () =>
+                    {
+                        // A node is listed only if it is a target node and its MAC address string
+                        // matches neither a registered device nor a row already in the list.
+                        if (DeviceManager.Instance.IsTargetNode(node)
+                                && (false == devices.Any(dev => string.Compare(node.MacAddr.ToString(), dev.MACAddress.ToString()) == 0))
+                                && (false == ViewModel.DeviceList.Any(dev => string.Compare(node.MacAddr.ToString(), dev.Source.MACAddress.ToString()) == 0)))
                         {
                             ViewModel.DeviceList.Add(
                                 new DeviceListItemModel(new Device(node)));
-                        });
-                }
+                        }
+                    });
             }
         }
 
