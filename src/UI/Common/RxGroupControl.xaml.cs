@@ -13,7 +13,7 @@ namespace lordaTra.UI.Common
     #region RxGroupControl
 
     /// <summary>
-    /// rxgroupcontrol.xaml에 대한 상호 작용 논리
+    /// RxGroupControl.xaml에 대한 상호 작용 논리
     /// </summary>
     public partial class RxGroupControl : UserControl
     {

@@ -1,10 +1,6 @@
 using System.Windows.Input;
 
 
-#region SUG262704
-#endregion
-
-
 namespace lordaTra.UI.MainWindow {
     /// <summary>
     /// Main ボタンidリスト
