@@ -120,7 +120,7 @@ namespace lordaTra.UI
         /// IsSelected and Root unchanged. Deselecting always resets Root to None, whatever root is
         /// passed.
         /// </summary>
-        public void ChangeSelectState(bool value, SelectRoot root)
+        public void ChangeSelectState(bool isSelected, SelectRoot root)
         {
             if ( ( this._selectRoot == SelectRoot.Group ) &&
                     ( root == SelectRoot.Self ) )
@@ -130,8 +130,8 @@ namespace lordaTra.UI
 
             // The field is written directly because IsSelected has no setter, so the change
             // notification below is raised by hand.
-            _isSelected = value;
-            Root = ( value ) ? root : SelectRoot.None;
+            _isSelected = isSelected;
+            Root = ( isSelected ) ? root : SelectRoot.None;
             this.OnPropertyChanged("IsSelected");
         }
 

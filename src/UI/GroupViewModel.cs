@@ -71,7 +71,7 @@ namespace lordaTra.UI
             return new GroupViewModel(new DeviceGroup
             {
                 Name = Properties.Resources.DefaultGroup,
-                Id = 255,
+                Id = DeviceGroup.DefaultGroupID,
                 DeviceList = devices.Select(dev => dev.Id).ToList(),
             });
         }

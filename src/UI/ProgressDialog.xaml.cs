@@ -19,10 +19,10 @@ namespace lordaTra.UI
             Title = title;
             MessageText.Text = message;
             // Milliseconds, as passed to Thread.Sleep; e.g. 2000 closes after about two seconds.
-            Time = dispTime;
+            _displayTime = dispTime;
         }
 
-        private int Time;
+        private int _displayTime;
 
         public Boolean? ShowDialog(Window owner)
         {
@@ -35,7 +35,7 @@ namespace lordaTra.UI
             // Timing starts once the content is first rendered, and the wait runs off the UI
             // thread so the dialog keeps painting.
             Task.Run(() => {
-                System.Threading.Thread.Sleep(Time);
+                System.Threading.Thread.Sleep(_displayTime);
 
                 // The window belongs to the UI thread, so Close must go through the dispatcher.
                 Dispatcher.Invoke(() => {

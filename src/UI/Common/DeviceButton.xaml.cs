@@ -32,13 +32,13 @@ namespace lordaTra.UI.Common
 
         private static void OnDeviceChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            if (obj is DeviceButton temp)
+            if (obj is DeviceButton button)
             {
                 if (e.OldValue is DeviceViewModel oldModel)
                 {
-                    oldModel.PropertyChanged -= temp.DeviceModel_PropertyChanged;
+                    oldModel.PropertyChanged -= button.DeviceModel_PropertyChanged;
                 }
-                temp.UpdateDevice();
+                button.UpdateDevice();
             }
         }
 
@@ -121,8 +121,7 @@ namespace lordaTra.UI.Common
             if (sender is ToggleButton button)
             {
                 DeviceModel?.ChangeSelectState(button.IsChecked.Value, DeviceViewModel.SelectRoot.Self);
-                RoutedEventArgs args = new RoutedEventArgs(ToggleChangedEvent);
-                RaiseEvent(args);
+                RaiseEvent(new RoutedEventArgs(ToggleChangedEvent));
             }
         }
 

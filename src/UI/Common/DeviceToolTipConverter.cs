@@ -7,7 +7,7 @@ using System.Windows.Data;
 namespace lordaTra.UI.Common
 {
     /// <summary>
-    /// Builds a tooltip with name, MAC, place name, model and status, one per line. It expects four
+    /// Builds a tooltip with name, MAC, IP address, model and status, one per line. It expects four
     /// values in that order.
     /// </summary>
     public class DeviceToolTipConverter : IMultiValueConverter
@@ -26,12 +26,12 @@ namespace lordaTra.UI.Common
             {
                 var vm = (DeviceViewModel) values[0];
                 var name = (string) values[1];
-                var placeName = (string) values[2];
+                var ipAddress = (string) values[2];
                 var isOnline = (bool) values[3];
 
                 sb.AppendLine(name);
                 sb.AppendLine(vm.Source.MACAddress);
-                sb.AppendLine(placeName);
+                sb.AppendLine(ipAddress);
                 sb.AppendLine(vm.ModelName);
                 // Append rather than AppendLine, so the tooltip has no trailing empty line.
                 sb.Append(isOnline

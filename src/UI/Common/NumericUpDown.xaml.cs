@@ -449,12 +449,12 @@ namespace lordaTra.UI.Common
             // TryParse writes 0 on failure, replacing the -1, so empty text becomes 0 and is then
             // clamped. Parsing as long lets text above the int range, such as "9999999999", clamp
             // to MaxValue.
-            long i = -1;
-            long.TryParse(val, out i);
-            i = (i < MinValue) ? MinValue : i;
-            i = (i > MaxValue) ? MaxValue : i;
+            long parsed = -1;
+            long.TryParse(val, out parsed);
+            parsed = (parsed < MinValue) ? MinValue : parsed;
+            parsed = (parsed > MaxValue) ? MaxValue : parsed;
 
-            return (int)i;
+            return (int)parsed;
         }
 
         private void ValueTextChanged()
@@ -475,8 +475,7 @@ namespace lordaTra.UI.Common
 
         private void AdjustValue()
         {
-            int validvalue = GetValidValue();
-            Value = validvalue;
+            Value = GetValidValue();
 
             // The text is rewritten only when it differs, e.g. "5" to "005", which avoids an extra
             // TextChanged.

@@ -36,13 +36,13 @@ namespace lordaTra.UI.Common
 
         private static void OnGroupChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            if (obj is RxGroupButton temp)
+            if (obj is RxGroupButton button)
             {
                 if (e.OldValue is GroupViewModel oldModel)
                 {
-                    oldModel.PropertyChanged -= temp.GroupModel_PropertyChanged;
+                    oldModel.PropertyChanged -= button.GroupModel_PropertyChanged;
                 }
-                temp.UpdateGroup();
+                button.UpdateGroup();
             }
         }
 
@@ -83,8 +83,7 @@ namespace lordaTra.UI.Common
             if (sender is ToggleButton button)
             {
                 GroupModel.IsSelected = button.IsChecked.Value;
-                RoutedEventArgs args = new RoutedEventArgs(ToggleChangedEvent);
-                RaiseEvent(args);
+                RaiseEvent(new RoutedEventArgs(ToggleChangedEvent));
             }
         }
 
@@ -190,25 +189,25 @@ namespace lordaTra.UI.Common
         {
             string key = string.Empty;
 
-            // values[0] is the enabled flag and values[1] is the locked flag. Only false and false
+            // values[0] is the enabled flag and values[1] is the selected flag. Only false and false
             // picks Group_Disable; true/false and false/true both pick Group_Enable. A wrong count
             // or a non-bool value, such as an unset binding, leaves the key empty and yields no
             // image.
             if (values.Count() == 2) // 일치 안시키면 꽝난다.
             {
-                bool isEnabled, isLocked;
+                bool isEnabled, isSelected;
 
-                object temp = values[0];
-                if (temp is bool)
+                object value = values[0];
+                if (value is bool)
                 {
-                    isEnabled = (bool)temp;
+                    isEnabled = (bool)value;
 
-                    temp = values[1];
-                    if (temp is bool)
+                    value = values[1];
+                    if (value is bool)
                     {
-                        isLocked = (bool)temp;
+                        isSelected = (bool)value;
 
-                        if (isLocked == false && isEnabled == false)
+                        if (isSelected == false && isEnabled == false)
                         {
                             key = "Group_Disable.png";
                         }

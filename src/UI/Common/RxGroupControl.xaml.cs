@@ -112,17 +112,17 @@ namespace lordaTra.UI.Common
 
         private static void OnGroupListChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            if (obj is RxGroupControl temp)
+            if (obj is RxGroupControl control)
             {
                 // Old groups are detached before UpdateGroupList attaches the new ones.
                 if (e.OldValue is List<GroupViewModel> oldList)
                 {
                     foreach (var group in oldList)
                     {
-                        group.PropertyChanged -= temp.GroupModel_PropertyChanged;
+                        group.PropertyChanged -= control.GroupModel_PropertyChanged;
                     }
                 }
-                temp.UpdateGroupList();
+                control.UpdateGroupList();
             }
         }
 
@@ -133,33 +133,33 @@ namespace lordaTra.UI.Common
         /// </summary>
         private static void OnTopAreaHeightChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            if (obj is RxGroupControl temp && temp.TopAreaHeight > 0)
+            if (obj is RxGroupControl control && control.TopAreaHeight > 0)
             {
-                temp.TopAreaRow.Height = new GridLength(temp.TopAreaHeight, GridUnitType.Star);
+                control.TopAreaRow.Height = new GridLength(control.TopAreaHeight, GridUnitType.Star);
             }
         }
 
         private static void OnBottomAreaHeightChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            if (obj is RxGroupControl temp && temp.BottomAreaHeight > 0)
+            if (obj is RxGroupControl control && control.BottomAreaHeight > 0)
             {
-                temp.BottomAreaRow.Height = new GridLength(temp.BottomAreaHeight, GridUnitType.Star);
+                control.BottomAreaRow.Height = new GridLength(control.BottomAreaHeight, GridUnitType.Star);
             }
         }
 
         private static void OnLeftAreaWidthChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            if (obj is RxGroupControl temp && temp.LeftAreaWidth > 0)
+            if (obj is RxGroupControl control && control.LeftAreaWidth > 0)
             {
-                temp.LeftAreaColumn.Width = new GridLength(temp.LeftAreaWidth, GridUnitType.Star);
+                control.LeftAreaColumn.Width = new GridLength(control.LeftAreaWidth, GridUnitType.Star);
             }
         }
 
         private static void OnRightAreaWidthChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            if (obj is RxGroupControl temp && temp.RightAreaWidth > 0)
+            if (obj is RxGroupControl control && control.RightAreaWidth > 0)
             {
-                temp.RightAreaColumn.Width = new GridLength(temp.RightAreaWidth, GridUnitType.Star);
+                control.RightAreaColumn.Width = new GridLength(control.RightAreaWidth, GridUnitType.Star);
             }
         }
 
@@ -414,24 +414,24 @@ namespace lordaTra.UI.Common
             // icon, and any other root shows Check_ON. A wrong count or type yields no image.
             if(values.Count() == 2) // 일치 안시키면 꽝난다.
             {
-                DeviceViewModel.SelectRoot select;
+                DeviceViewModel.SelectRoot selectRoot;
                 bool isSelected;
 
-                object temp = values[0];
-                if (temp is DeviceViewModel.SelectRoot)
+                object value = values[0];
+                if (value is DeviceViewModel.SelectRoot)
                 {
-                    select = (DeviceViewModel.SelectRoot)temp;
+                    selectRoot = (DeviceViewModel.SelectRoot)value;
 
-                    temp = values[1];
-                    if (temp is bool)
+                    value = values[1];
+                    if (value is bool)
                     {
-                        isSelected = (bool)temp;
+                        isSelected = (bool)value;
 
                         if(isSelected == false)
                         {
                             key = "Check_OFF.png";
                         }
-                        else if(select == DeviceViewModel.SelectRoot.Group)
+                        else if(selectRoot == DeviceViewModel.SelectRoot.Group)
                         {
                             key = "Check_ON_Lock.png";
                         }

@@ -46,7 +46,7 @@ namespace lordaTra.UI.Common
             // Subscribes the new view model so its IsSelected changes are pushed into RootButton.
             if (DeviceModel != null)
             {
-                DeviceModel.PropertyChanged += new PropertyChangedEventHandler(DeviceModel_PropertyChanged);
+                DeviceModel.PropertyChanged += DeviceModel_PropertyChanged;
             }
         }
 
@@ -75,13 +75,13 @@ namespace lordaTra.UI.Common
         /// XAML wires both Checked and Unchecked here. A null IsChecked counts as unchecked.
         /// DeviceModel must already be set, since it is used without a null check.
         /// </summary>
-        private void RootButton_Checked(object sender, RoutedEventArgs e)
+        private void RootButton_CheckChanged(object sender, RoutedEventArgs e)
         {
             var button = sender as RadioButton;
             if (button != null)
             {
-                var check = button.IsChecked.HasValue && button.IsChecked.Value;
-                DeviceModel.ChangeSelectState(check, DeviceViewModel.SelectRoot.Self);
+                var isChecked = button.IsChecked.HasValue && button.IsChecked.Value;
+                DeviceModel.ChangeSelectState(isChecked, DeviceViewModel.SelectRoot.Self);
             }
         }
 
