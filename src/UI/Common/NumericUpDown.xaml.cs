@@ -1,7 +1,6 @@
 namespace lordaTra.UI.Common
 {
     using System;
-    using System.Runtime.CompilerServices;
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;
     using System.Windows;

@@ -2,8 +2,6 @@ using Garlatix;
 using lordaTra.Data;
 using lordaTra.Setting;
 using System;
-using System.CodeDom.Compiler;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -25,8 +23,8 @@ namespace lordaTra.UI.DeviceManagement
         {
             get
             {
-                DeviceManagementModel _model = DataContext as DeviceManagementModel;
-                return _model != null && _model.Updated;
+                DeviceManagementModel model = DataContext as DeviceManagementModel;
+                return model != null && model.Updated;
             }
             set { }
         }

@@ -345,8 +345,6 @@ namespace lordaTra.UI.DeviceManagement
 
         private bool CanControlButtonClick(DeviceCommandParam param)
         {
-            var rx = ViewModel?.RxList;
-            var tx = ViewModel?.TxList;
             var selectedTxs = GetSelectedTx();
             var selectedRxs = GetSelectedRx();
             switch (param)

@@ -2,9 +2,7 @@ using Garlatix;
 using lordaTra.Data;
 using lordaTra.Properties;
 using lordaTra.Setting;
-using System.CodeDom.Compiler;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -208,13 +208,13 @@ namespace lordaTra.UI.DeviceManagement
 
         private List<long> GetSelectedDevices()
         {
-            var temp = from dev in ViewModel.DeviceList
+            var selected = from dev in ViewModel.DeviceList
                        where dev.IsSelected
                        select dev;
 
-            if (temp == null) return null;
+            if (selected == null) return null;
 
-            return (from dev in temp
+            return (from dev in selected
                     select dev.Source.Id).ToList();
         }
 
@@ -226,13 +226,13 @@ namespace lordaTra.UI.DeviceManagement
 
         private List<long> GetSelectedRegDevices()
         {
-            var temp = from dev in ViewModel.RegDeviceList
+            var selected = from dev in ViewModel.RegDeviceList
                        where dev.IsSelected && !dev.IsGroupJoined
                        select dev;
 
-            if (temp == null) return null;
+            if (selected == null) return null;
 
-            return (from dev in temp
+            return (from dev in selected
                     select dev.Source.Id).ToList();
         }
 

@@ -63,9 +63,9 @@ namespace lordaTra.UI.DeviceManagement
 
             if (!DeviceManager.Instance.CheckGroupLimit())
             {
-                // The number in the message is fixed at 100; the limit itself is decided by
-                // CheckGroupLimit.
-                MessageBoxHelper.ShowError(owner, string.Format(Properties.Resources.Msg_MaxGroupNum, 100));
+                // The number in the message is DeviceManager.MaxGroupNum, the same limit that
+                // CheckGroupLimit applies.
+                MessageBoxHelper.ShowError(owner, string.Format(Properties.Resources.Msg_MaxGroupNum, DeviceManager.MaxGroupNum));
                 return;
             }
 

@@ -3,8 +3,6 @@ using Garlatix;
 using lordaTra.Data;
 using lordaTra.Properties;
 using lordaTra.Setting;
-using System.CodeDom.Compiler;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,9 +1,7 @@
 using Garlatix;
 using lordaTra.Data;
 using lordaTra.Setting;
-using System.CodeDom.Compiler;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using System.Windows;
 
 namespace lordaTra.UI.DeviceManagement
@@ -74,9 +72,9 @@ namespace lordaTra.UI.DeviceManagement
             if (saved && (DeviceCtrl.Updated || GroupCtrl.Updated || MgrCtrl.Updated))
             {
                 // using disposes the client after the single call.
-                using (NotificationClient wcfClient = new NotificationClient())
+                using (NotificationClient notificationClient = new NotificationClient())
                 {
-                    wcfClient.NotifyDeviceListUpdated(devMgr.GetSavePath());
+                    notificationClient.NotifyDeviceListUpdated(devMgr.GetSavePath());
                 }
             }
         }

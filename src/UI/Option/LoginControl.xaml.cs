@@ -1,10 +1,6 @@
 using System;
-using System.CodeDom.Compiler;
-using System.ComponentModel;
-using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using lordaTra.Data;
 using lordaTra.Properties;
 using lordaTra.Setting;

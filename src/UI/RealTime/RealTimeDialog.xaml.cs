@@ -1,16 +1,7 @@
 using System;
-using System.CodeDom;
-using System.CodeDom.Compiler;
 using System.ComponentModel;
-using System.Diagnostics;
-using System.Diagnostics.CodeAnalysis;
-using System.Runtime.CompilerServices;
-using System.Runtime.Versioning;
-using System.Security.RightsManagement;
 using System.Windows;
-using System.Windows.Automation;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using System.Windows.Threading;
 using Garlatix;
 using lordaTra.Data;

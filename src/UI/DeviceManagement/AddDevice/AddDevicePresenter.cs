@@ -174,7 +174,7 @@ namespace lordaTra.UI.DeviceManagement.AddDevice
                         string message = 
                             string.Format(
                                 Resources.Msg_MaxDeviceNum,
-                                3000, DeviceManager.Instance.GetDeviceNum);
+                                DeviceManager.MaxDeviceNum, DeviceManager.Instance.GetDeviceNum);
                         MessageBoxHelper.ShowError(_dialog, message);
                         return;
                     }

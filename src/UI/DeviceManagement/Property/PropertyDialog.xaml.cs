@@ -107,36 +107,36 @@ namespace lordaTra.UI.DeviceManagement.Property
 
             // The working area is divided by the DPI scale to match window units; at a scale of
             // 1.5, a right edge of 2880 becomes 1920.
-            double sl = screen.WorkingArea.Left / dpi.X;
-            double sr = screen.WorkingArea.Right / dpi.X;
-            double st = screen.WorkingArea.Top / dpi.Y;
-            double sb = screen.WorkingArea.Bottom / dpi.Y;
-            if (sl > position.X)
+            double screenLeft = screen.WorkingArea.Left / dpi.X;
+            double screenRight = screen.WorkingArea.Right / dpi.X;
+            double screenTop = screen.WorkingArea.Top / dpi.Y;
+            double screenBottom = screen.WorkingArea.Bottom / dpi.Y;
+            if (screenLeft > position.X)
             {
                 // 左端表示
-                left = sl;
+                left = screenLeft;
             }
             // This test runs after the left-edge one, so for a window wider than the work area the
             // right edge wins.
-            if (sr < (position.X + this.Width))
+            if (screenRight < (position.X + this.Width))
             {
-                left = sr - this.Width;
+                left = screenRight - this.Width;
             }
-            if (st > position.Y)
+            if (screenTop > position.Y)
             {
-                top = st;
+                top = screenTop;
             }
 
-            Console.WriteLine($"{sb} {position.Y + this.Height}");
-            if (sb < (position.Y + this.Height))
+            Console.WriteLine($"{screenBottom} {position.Y + this.Height}");
+            if (screenBottom < (position.Y + this.Height))
             {
-                top = sb - this.Height;
+                top = screenBottom - this.Height;
                 // Top is clamped last so the top edge stays on screen even when the window is
                 // taller than the work area.
-                if (st > top)
+                if (screenTop > top)
                 {
                     // 上端表示
-                    top = st;
+                    top = screenTop;
                 }
             }
 
@@ -251,11 +251,11 @@ namespace lordaTra.UI.DeviceManagement.Property
 
             if (ir != null)
             {
-                foreach (var root in ir.Sections)
+                foreach (var section in ir.Sections)
                 {
-                    foreach (var kv in ir.Sections[root.Key])
+                    foreach (var kv in ir.Sections[section.Key])
                     {
-                        this._internalItems.Add(new PropertyItem(root.Key, kv.Key, kv.Value));
+                        this._internalItems.Add(new PropertyItem(section.Key, kv.Key, kv.Value));
                     }
                 }
             }
