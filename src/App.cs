@@ -108,7 +108,7 @@ namespace lordaTra
             // Handled stops WPF from ending the process abruptly. Shutdown(-1) then exits
             // normally, so OnExit still releases the mutexes.
             e.Handled = true;
-            Shutdown((int)-1);
+            Shutdown(-1);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace lordaTra
                     bitmap.Freeze();
 
                     // READMEに従って、ファイル名を「Status_◯◯.png」に変更したらここも自動で変わるようにする.
-                    _imageList.Add($"{path}", bitmap);
+                    _imageList.Add(path, bitmap);
                 });
             }
         }

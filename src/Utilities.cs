@@ -22,11 +22,11 @@ namespace lordaTra
             if (parent == null)
                 return null;
 
-            Window p = parent as Window;
-            if (p == null)
+            Window window = parent as Window;
+            if (window == null)
                 return GetParentWindow(parent);
 
-            return p;
+            return window;
         }
 
 

@@ -218,7 +218,7 @@ namespace lordaTra.Data
                 // with Id 0 gets 5, and NextId becomes 6.
                 if (item.Id <= 0)
                 {
-                    (item as IIdentifiable).Id = this.NextId++;
+                    item.Id = this.NextId++;
                 }
                 this.NextId = Math.Max(this.NextId, item.Id + 1);
 

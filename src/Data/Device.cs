@@ -101,23 +101,23 @@ namespace lordaTra.Data
 		/// </summary>
 		public void Update(NodeInfo node)
 		{
-			var updatedItem = new System.Collections.Generic.List<NodeProperty>();
+			var changedProperties = new System.Collections.Generic.List<NodeProperty>();
 			// string.Compare without options is culture-sensitive and case-sensitive.
 			if( string.Compare(IPAddress, node.IpAddress.ToString()) != 0 )
 			{
-				updatedItem.Add( NodeProperty.IPAddress );
+				changedProperties.Add( NodeProperty.IPAddress );
 				IPAddress = node.IpAddress.ToString();
 			}
 
 			if( IsOnline != node.Routing.IsOnline )
 			{
-				updatedItem.Add( NodeProperty.IsOnline );
+				changedProperties.Add( NodeProperty.IsOnline );
 				IsOnline = node.Routing.IsOnline;
 			}
 
 			if (GroupNumber != node.GroupNumber)
 			{
-				updatedItem.Add(NodeProperty.GroupNumber);
+				changedProperties.Add(NodeProperty.GroupNumber);
 				GroupNumber = node.GroupNumber;
 			}
 
@@ -128,9 +128,9 @@ namespace lordaTra.Data
 
 			// The event fires only when something changed. Its argument is the List<NodeProperty>
 			// of changed fields.
-			if( 0 < updatedItem.Count )
+			if( 0 < changedProperties.Count )
 			{
-				UpdateDeviceStatus?.Invoke(this, updatedItem);
+				UpdateDeviceStatus?.Invoke(this, changedProperties);
 			}
 		}
 

@@ -52,7 +52,7 @@ namespace lordaTra.Data
 		{
 			// The ids are stored as one comma-joined element. For example, [3, 7, 12] becomes
 			// "3,7,12", and an empty list gives "".
-			get { return string.Join(",", DeviceList.Select(g => string.Format("{0}", g))); }
+			get { return string.Join(",", DeviceList.Select(id => string.Format("{0}", id))); }
 			set {
 					// The setter replaces the list. long.Parse throws on any segment that is not a
 					// number, for example the empty one in "3,,7".

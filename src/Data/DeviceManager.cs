@@ -189,11 +189,10 @@ namespace lordaTra.Data
 					return false;
 
 				byte[] writeData = ByteArrayObfuscationHelper.Encrypt(xmlArray);
-				int dataSize = writeData.Length;
 
 				using (FileStream fs = new FileStream(path, FileMode.Create))
 				{
-					fs.Write(writeData, 0, dataSize);
+					fs.Write(writeData, 0, writeData.Length);
 				}
 
 				return true;
@@ -306,12 +305,12 @@ namespace lordaTra.Data
 
 		public void UpdateMasterNodeList(InformationPacket packet)
 		{
-			var uptItem = MasterNodeList.UpdateItem(packet);
+			var updatedNode = MasterNodeList.UpdateItem(packet);
 			// The event fires only when the packet yields a node that matches a registered device
 			// by MAC.
-			if( null != uptItem && UpdateDeviceStatus(uptItem) )
+			if( null != updatedNode && UpdateDeviceStatus(updatedNode) )
 			{  
-				MasterNodeListDeviceUpdated?.Invoke(this, uptItem);
+				MasterNodeListDeviceUpdated?.Invoke(this, updatedNode);
 			}
 		}
 
@@ -498,10 +497,8 @@ namespace lordaTra.Data
 
 		public bool SortDown(string groupName)
 		{
-			var list = Groups;
-
 			var group = GetGroup(groupName);
-			if (null == group || group.SortIndex == (list.Count - 1))
+			if (null == group || group.SortIndex == (Groups.Count - 1))
 				return false;
 
 			var currentIndex = group.SortIndex;
@@ -518,13 +515,13 @@ namespace lordaTra.Data
 
 		private void Sort()
 		{
-			var q = from g in Groups orderby g.SortIndex select g;
+			var orderedGroups = from g in Groups orderby g.SortIndex select g;
 			var counter = 0;
-			foreach (var c in q)
+			foreach (var group in orderedGroups)
 			{
 				// Indices are renumbered from 0 in their current order. OrderBy is stable, so ties
 				// keep collection order.
-				c.SortIndex = counter++;
+				group.SortIndex = counter++;
 			}
 		}
 

@@ -63,8 +63,8 @@ namespace lordaTra.Data
 			// this never throws.
 			try
 			{
-				var sndData = new DeviceListUpdatedNotification(targetPath);
-				var notificationArray = sndData.GetBytes();
+				var notification = new DeviceListUpdatedNotification(targetPath);
+				var notificationArray = notification.GetBytes();
 
 				_client.Send(notificationArray, notificationArray.Length, _endPoint);
 

@@ -29,7 +29,7 @@ namespace lordaTra.Data
                 if (_infoPacketListener != null) return;
 
                 _infoPacketListener = value;
-                _infoPacketListener.informationPacketReceiveEvent += informationPacketReceiveEvent;
+                _infoPacketListener.informationPacketReceiveEvent += OnInformationPacketReceived;
             }
         }
 
@@ -89,7 +89,7 @@ namespace lordaTra.Data
         {
             if (_infoPacketListener != null)
             {
-                _infoPacketListener.informationPacketReceiveEvent -= informationPacketReceiveEvent;
+                _infoPacketListener.informationPacketReceiveEvent -= OnInformationPacketReceived;
             }
         }
 
@@ -109,13 +109,13 @@ namespace lordaTra.Data
         /// </summary>
         public bool IsAuthorizationRequired(NodeInfo node)
         {
-            var result = new[]
+            var isAuthStateKnown = new[]
             {
                 AuthStatus.Enable,
                 AuthStatus.Disable
             }.Contains(node.AuthStatus);
 
-            return !result;
+            return !isAuthStateKnown;
         }
 
         /// <summary>
@@ -127,14 +127,14 @@ namespace lordaTra.Data
         {
             var node = DeviceManager.Instance.GetNodeInfo(device.MACAddress);
             if (node == null) return;
-            var job = new List<SxsJob>();
+            var jobs = new List<SxsJob>();
 
             // With a known auth state the device is not contacted, and Complete is reported at
             // once.
             if (!IsAuthorizationRequired(node))
             {
                 // 認証が不要な場合は、Completeを通知して終了する
-                ThrowCommandResponse(node, SxRpcCommand.BasicAuthorization, TransferStatus.Complete);
+                RaiseCommandResponse(node, SxRpcCommand.BasicAuthorization, TransferStatus.Complete);
                 return;
             }
 
@@ -152,8 +152,8 @@ namespace lordaTra.Data
                 IsSystemJob = true
             };
 
-            job.Add(authJob);
-            _scheduler.AddChainedNewJobs(job.ToArray());
+            jobs.Add(authJob);
+            _scheduler.AddChainedNewJobs(jobs.ToArray());
         }
 
         /// <summary>
@@ -243,14 +243,14 @@ namespace lordaTra.Data
                         if (sxrpc.Request.CommandId == SxRpcCommand.MonitorPowerSet ||
                             sxrpc.Request.CommandId == SxRpcCommand.MonitorControl)
                         {
-                            ThrowCommandResponse(node, SxRpcCommand.MonitorPowerSet, TransferStatus.Error);
+                            RaiseCommandResponse(node, SxRpcCommand.MonitorPowerSet, TransferStatus.Error);
                             return;
                         }
                     }
                 }
             }
 
-            ThrowGetNodeStatusResponse(node, TransferStatus.Error);
+            RaiseGetNodeStatusResponse(node, TransferStatus.Error);
         }
 
         private void OnGetLatestNodeStatusJobFailed(NodeInfo node, SxsJob job)
@@ -269,14 +269,14 @@ namespace lordaTra.Data
                 {
                     if (sxrpc.Request.CommandId == SxRpcCommand.CECControl)
                     {
-                        ThrowCommandResponse(node, SxRpcCommand.CECControl, TransferStatus.Error);
+                        RaiseCommandResponse(node, SxRpcCommand.CECControl, TransferStatus.Error);
                         return;
                     }
                 }
             }
 
             // エラー処理
-            ThrowCommandResponse(node, SxRpcCommand.GetMonitorControlStatus, TransferStatus.Error);
+            RaiseCommandResponse(node, SxRpcCommand.GetMonitorControlStatus, TransferStatus.Error);
         }
 
         /// <summary>
@@ -289,7 +289,7 @@ namespace lordaTra.Data
             {
                 _scheduler.CancelJob(job);
                 // Getしたら常にPassedが来て、_scheduler.OnCompleteJobで処理されてしまうので、ここでError通知を追加する
-                ThrowCommandResponse(node, SxRpcCommand.CECControl, TransferStatus.ErrMonitorUnconnected);
+                RaiseCommandResponse(node, SxRpcCommand.CECControl, TransferStatus.ErrMonitorUnconnected);
             }
 
             // --- [Monitor Status] section ---
@@ -367,7 +367,7 @@ namespace lordaTra.Data
             var setNodeJob = new SxRpcJob(CHECK_JOB_PRIORITY, new SetNodeSource(node, tx));
             pairingJob.Add(setNodeJob);
 
-            // TransferManager.Instance.ThrowCommandResponseの通知を受け取りたいので直接追加
+            // TransferManager.Instance.RaiseCommandResponseの通知を受け取りたいので直接追加
             _scheduler.AddChainedNewJobs(pairingJob.ToArray());
             return true;
         }
@@ -384,8 +384,8 @@ namespace lordaTra.Data
             var deleteJob = new List<SxRpcJob>();
 
             // 送信機を削除する
-            var setNodeJob = new SxRpcJob(CHECK_JOB_PRIORITY, new DeleteNode(node));
-            deleteJob.Add(setNodeJob);
+            var deleteNodeJob = new SxRpcJob(CHECK_JOB_PRIORITY, new DeleteNode(node));
+            deleteJob.Add(deleteNodeJob);
 
             _scheduler.AddChainedNewJobs(deleteJob.ToArray());
 
@@ -401,15 +401,15 @@ namespace lordaTra.Data
             var node = DeviceManager.Instance.GetNodeInfo(device.MACAddress);
             // Offline or unknown nodes return false and queue nothing.
             if (node == null || !node.Routing.IsOnline) return false;
-            var job = new List<SxRpcJob>();
+            var jobs = new List<SxRpcJob>();
             var getNodeList = new GetNodeList(node);
             // The handler reports only non-empty lists, so an empty result produces no
             // notification.
             getNodeList.UpdateNodeInformationEvent += OnGetNodeListCompleted;
             var nodeListJob = new SxRpcJob(CHECK_JOB_PRIORITY, getNodeList);
-            job.Add(nodeListJob);
+            jobs.Add(nodeListJob);
 
-            _scheduler.AddChainedNewJobs(job.ToArray());
+            _scheduler.AddChainedNewJobs(jobs.ToArray());
             return true;
         }
 
@@ -514,21 +514,21 @@ namespace lordaTra.Data
         /// <param name="node"></param>
         /// <param name="command"></param>
         /// <param name="result"></param>
-        private void ThrowCommandResponse(NodeInfo node, SxRpcCommand command, TransferStatus result)
+        private void RaiseCommandResponse(NodeInfo node, SxRpcCommand command, TransferStatus result)
         {
             CommandResponse?.Invoke(this, new CommandResponseEventArgs(node, command, result));
         }
 
-        private void ThrowGetNodeListResponse(NodeInfo node, TransferStatus result, NodeInfo[] nodeList)
+        private void RaiseGetNodeListResponse(NodeInfo node, TransferStatus result, NodeInfo[] nodeList)
         {
             // Node list results share CommandResponse, carried in GetNodeListResponseArgs. The
             // list is null on error.
             CommandResponse?.Invoke(this, new GetNodeListResponseArgs(node, SxRpcCommand.GetNodeList, result, nodeList));
         }
 
-        private void ThrowGetNodeStatusResponse(NodeInfo node, TransferStatus result, IniReader ir = null)
+        private void RaiseGetNodeStatusResponse(NodeInfo node, TransferStatus result, IniReader ini = null)
         {
-            CommandResponse?.Invoke(this, new GetNodeStatusResponseEventArgs(node, SxRpcCommand.GetNodeStatus, result, ir));
+            CommandResponse?.Invoke(this, new GetNodeStatusResponseEventArgs(node, SxRpcCommand.GetNodeStatus, result, ini));
         }
 
 
@@ -562,7 +562,7 @@ namespace lordaTra.Data
 
                     default:
                         // All other commands report Complete when they pass.
-                        ThrowCommandResponse(node, sxJob.Request.CommandId, TransferStatus.Complete);
+                        RaiseCommandResponse(node, sxJob.Request.CommandId, TransferStatus.Complete);
                         break;
                 }
             }
@@ -593,11 +593,11 @@ namespace lordaTra.Data
                         break;
 
                     case SxRpcCommand.GetNodeList:
-                        ThrowGetNodeListResponse(node, TransferStatus.Error, null);
+                        RaiseGetNodeListResponse(node, TransferStatus.Error, null);
                         break;
 
                     default:
-                        ThrowCommandResponse(node, sxJob.Request.CommandId, TransferStatus.Error);
+                        RaiseCommandResponse(node, sxJob.Request.CommandId, TransferStatus.Error);
                         break;
                 }
             }
@@ -608,7 +608,7 @@ namespace lordaTra.Data
         /// </summary>
         /// <param name="sender">送信元</param>
         /// <param name="e">コンテキスト</param>
-        private void informationPacketReceiveEvent(object sender, InformationPacketEventArgs e)
+        private void OnInformationPacketReceived(object sender, InformationPacketEventArgs e)
         {
             DeviceManager.Instance.UpdateMasterNodeList(e.InformationPacketData);
         }
@@ -624,15 +624,15 @@ namespace lordaTra.Data
             // Every other code is only logged.
             var code = e.Code;
 
-            if (e.Job is SxRpcJob j)
-                Console.WriteLine($"---{j.Request.CommandId}:{code}---");
+            if (e.Job is SxRpcJob rpcJob)
+                Console.WriteLine($"---{rpcJob.Request.CommandId}:{code}---");
 
             switch (code)
             {
                 case SxrpcSchedulerEventCode.Passed:
                     // A passed GetNodeList reports its list through UpdateNodeInformationEvent
                     // instead.
-                    if (e.Job is SxRpcJob j2 && j2.Request.CommandId == SxRpcCommand.GetNodeList)
+                    if (e.Job is SxRpcJob passedJob && passedJob.Request.CommandId == SxRpcCommand.GetNodeList)
                     {
                         // GetNodeListはPassされても結果を公開しないとダメだから、CompleteでもPassでも通知する
                         break;
@@ -648,7 +648,7 @@ namespace lordaTra.Data
                 case SxrpcSchedulerEventCode.AuthFailed:
                     // Takes the node from the request rather than DeviceManager, and assumes the
                     // job is an SxRpcJob.
-                    ThrowCommandResponse(((SxRpcJob)e.Job).Request.Node, SxRpcCommand.BasicAuthorization, TransferStatus.AuthFailed);
+                    RaiseCommandResponse(((SxRpcJob)e.Job).Request.Node, SxRpcCommand.BasicAuthorization, TransferStatus.AuthFailed);
                     break;
 
                 default:
@@ -666,7 +666,7 @@ namespace lordaTra.Data
             // Empty lists are dropped, so no Complete notification is sent for them.
             if (e.NodeInfoArr.Count() > 0)
             {
-                ThrowGetNodeListResponse(e.ParentNodeInfo, TransferStatus.Complete, e.NodeInfoArr);
+                RaiseGetNodeListResponse(e.ParentNodeInfo, TransferStatus.Complete, e.NodeInfoArr);
             }
         }
 
@@ -694,7 +694,7 @@ namespace lordaTra.Data
                         ? TransferStatus.Complete
                         : TransferStatus.Error;
 
-                    ThrowGetNodeStatusResponse(sxGetNodeStatusReq.Node, result, sxGetNodeStatusReq.NodeStatus);
+                    RaiseGetNodeStatusResponse(sxGetNodeStatusReq.Node, result, sxGetNodeStatusReq.NodeStatus);
                 }
             }
         }

@@ -98,14 +98,12 @@ namespace lordaTra.Setting
 
             // Both files are always attempted, and a failure saving the first does not skip the
             // second.
-            var isSaveApp = this.SaveAppSettings();
-            if (!isSaveApp)
+            if (!this.SaveAppSettings())
             {
                 isSave = false;
             }
 
-            var isSaveOp = this.SaveOptionSettings();
-            if (!isSaveOp)
+            if (!this.SaveOptionSettings())
             {
                 isSave = false;
             }
@@ -151,13 +149,12 @@ namespace lordaTra.Setting
                 }
 
                 // 難読化
-                var srz = ByteArrayObfuscationHelper.Encrypt(buf);
-                var len = srz.Length;
+                var encrypted = ByteArrayObfuscationHelper.Encrypt(buf);
 
                 // FileMode.Create replaces any existing file of this name.
                 using (var fs = new FileStream(path, FileMode.Create))
                 {
-                    fs.Write(srz, 0, len);
+                    fs.Write(encrypted, 0, encrypted.Length);
                 }
             }
             catch (Exception ex)
@@ -202,12 +199,11 @@ namespace lordaTra.Setting
                 }
 
                 // 難読化
-                var srz = ByteArrayObfuscationHelper.Encrypt(buf);
-                var len = srz.Length;
+                var encrypted = ByteArrayObfuscationHelper.Encrypt(buf);
 
                 using (var fs = new FileStream(path, FileMode.Create))
                 {
-                    fs.Write(srz, 0, len);
+                    fs.Write(encrypted, 0, encrypted.Length);
                 }
             }
             catch (Exception ex)
@@ -238,19 +234,19 @@ namespace lordaTra.Setting
                 using (var fs = new FileStream(path, FileMode.Open))
                 {
                     buf = new byte[fs.Length];
-                    var sz = 0;
+                    var offset = 0;
                     // Read may return fewer bytes than requested, so it loops until the buffer is
                     // full or the stream ends. For example, a 10000-byte file may arrive in
                     // several partial reads.
-                    while (sz < buf.Length)
+                    while (offset < buf.Length)
                     {
-                        var len = fs.Read(buf, sz, buf.Length - sz);
-                        if (len == 0)
+                        var readSize = fs.Read(buf, offset, buf.Length - offset);
+                        if (readSize == 0)
                         {
                             break;
                         }
 
-                        sz += len;
+                        offset += readSize;
                     }
                 }
 
@@ -289,16 +285,16 @@ namespace lordaTra.Setting
                 using (var fs = new FileStream(path, FileMode.Open))
                 {
                     buf = new byte[fs.Length];
-                    var sz = 0;
-                    while (sz < buf.Length)
+                    var offset = 0;
+                    while (offset < buf.Length)
                     {
-                        var len = fs.Read(buf, sz, buf.Length - sz);
-                        if (len == 0)
+                        var readSize = fs.Read(buf, offset, buf.Length - offset);
+                        if (readSize == 0)
                         {
                             break;
                         }
 
-                        sz += len;
+                        offset += readSize;
                     }
                 }
 
