@@ -16,7 +16,7 @@ namespace Garlatix
             // ウィンドウが最小化されていたら、ウィンドウを元の状態に戻す.
             NativeMethods.RestoreWindow(hWnd);
             // ウィンドウをアクティベートもしくは最前面に配置
-            NativeMethods.ActiveWindow(hWnd);
+            NativeMethods.ActivateWindow(hWnd);
         }
         //--------------------------------------------------------------
         public static void SetCloseable(this Window window, bool isCloseable)
@@ -81,7 +81,7 @@ namespace Garlatix
             /// Joins the target's input with the foreground thread's input so SetForegroundWindow
             /// is honoured, then detaches at once so the two threads stop sharing input state.
             /// </summary>
-            public static void ActiveWindow(IntPtr hWnd)
+            public static void ActivateWindow(IntPtr hWnd)
             {
                 // 現在アクティブなウィンドウは？
                 int nForeThreadID = GetWindowThreadProcessId(GetForegroundWindow(), IntPtr.Zero);

@@ -88,10 +88,10 @@ namespace Garlatix
             }
             else
             {
-                var reader = output as TextWriter;
-                if (reader != null)
+                var textWriter = output as TextWriter;
+                if (textWriter != null)
                 {
-                    writer = XmlWriter.Create(reader, settings);
+                    writer = XmlWriter.Create(textWriter, settings);
                 }
             }
 
@@ -126,12 +126,12 @@ namespace Garlatix
         {
             try
             {
-                using (var o = new MemoryStream())
+                using (var stream = new MemoryStream())
                 {
                     // Byte buffers carry no XML declaration, unlike the file form.
-                    SerializeImp(o, obj, true);
+                    SerializeImp(stream, obj, true);
                     // Read only after SerializeImp returns, so the writer has been flushed.
-                    buffer = o.ToArray();
+                    buffer = stream.ToArray();
                 }
                 return true;
             }

@@ -33,7 +33,7 @@ namespace lordaTra.UI.MainWindow
                 if (SetValue(ref _password, value))
                 {
                     // パスワード入力値の検証処理
-                    ValidateAccount();
+                    ValidatePassword();
                 }
             }
         }
@@ -57,7 +57,7 @@ namespace lordaTra.UI.MainWindow
         /// <summary>
         /// パスワード入力値の検証処理
         /// </summary>
-        private void ValidateAccount()
+        private void ValidatePassword()
         {
             // OK stays disabled for both a null and an empty password.
             IsOkButtonEnabled = !string.IsNullOrEmpty(Password);

@@ -181,21 +181,21 @@ namespace lordaTra.UI.MainWindow
         private void LoadWindowSetting()
         {
             var sm = SettingsManager.Instance;
-            Point? defPos = sm.AppSettings.WindowPosition;
+            Point? savedPosition = sm.AppSettings.WindowPosition;
             bool posSet = false;
-            if (defPos.HasValue)
+            if (savedPosition.HasValue)
             {
-                double dx = defPos.Value.X;
-                double dy = defPos.Value.Y;
+                double dx = savedPosition.Value.X;
+                double dy = savedPosition.Value.Y;
                 var wp = new Point(dx, dy);
-                ScreenHelper.ScreenInfo si = ScreenHelper.GetScreenFrom(_window);
+                ScreenHelper.ScreenInfo screen = ScreenHelper.GetScreenFrom(_window);
                 // The working area is in device pixels, and dividing by the scale gives WPF units.
                 // For example, 1920 px at scale 1.5 gives 1280.
-                var dpi = si?.GetDpi() ?? new Point(1.0, 1.0);
-                double workLeft = si.WorkingArea.Left / dpi.X;
-                double workRight = si.WorkingArea.Right / dpi.X;
-                double workTop = si.WorkingArea.Top / dpi.Y;
-                double workBottom = si.WorkingArea.Bottom / dpi.Y;
+                var dpi = screen?.GetDpi() ?? new Point(1.0, 1.0);
+                double workLeft = screen.WorkingArea.Left / dpi.X;
+                double workRight = screen.WorkingArea.Right / dpi.X;
+                double workTop = screen.WorkingArea.Top / dpi.Y;
+                double workBottom = screen.WorkingArea.Bottom / dpi.Y;
                 // Moves the saved position inside the working area. The right edge is checked
                 // after the left edge, so a window wider than the area lines up with the right
                 // edge. Vertically, the nested check makes the top edge win.

@@ -70,9 +70,7 @@ namespace lordaTra.UI.MonitorPower
         private void SaveWindowSize()
         {
             var setting = SettingsManager.Instance.AppSettings;
-            var windowSize = new Size(Width, Height);
-
-            setting.MonitorWindowSize = windowSize;
+            setting.MonitorWindowSize = new Size(Width, Height);
             setting.MO_ChildTopAreaHeight = GroupControl.TopAreaHeight;
             setting.MO_ChildBottomAreaHeight = GroupControl.BottomAreaHeight;
             setting.MO_ChildLeftAreaWidth = GroupControl.LeftAreaWidth;

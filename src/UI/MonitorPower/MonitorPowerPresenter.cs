@@ -25,14 +25,14 @@ namespace lordaTra.UI.MonitorPower
             ViewModel.ControlCommand = new Garlatix.RelayCommand<ControlCommandParam>(OnControlButtonClicked, CanControlButtonClick);
 
             // Only MV500R devices are offered for monitor power control.
-            var modelFilter = DeviceManager.Instance.GetAllDevices().Where(dev => dev.Model == DeviceModel.MV500R);
+            var rxDevices = DeviceManager.Instance.GetAllDevices().Where(dev => dev.Model == DeviceModel.MV500R);
             var groups = DeviceManager.Instance.GetAllGroups().OrderBy(group => group.SortIndex)
                 .Select(group => new GroupViewModel(group)).ToList();
             // The default group always comes first, ahead of the stored groups ordered by
             // SortIndex.
             groups.Insert(0, GroupViewModel.GetDefaultGroup());
 
-            ViewModel.DeviceList = modelFilter?.Select(dev => new DeviceViewModel(dev)).ToList();
+            ViewModel.DeviceList = rxDevices?.Select(dev => new DeviceViewModel(dev)).ToList();
             ViewModel.GroupList = groups;
         }
 

@@ -21,9 +21,9 @@ namespace lordaTra.UI.RealTime
                 _imageList = new Dictionary<string, BitmapImage>();
 
                 List<string> fileNames = new List<string>() { "Play.png", "Stop.png" };
-				fileNames.ForEach((Action<string>)delegate (string path)
+				fileNames.ForEach(delegate (string fileName)
 				{
-					string uriString = "pack://application:,,,/garlatix Media Transporter E Model;component/image/RealTime/" + path;
+					string uriString = "pack://application:,,,/garlatix Media Transporter E Model;component/image/RealTime/" + fileName;
 					BitmapImage bitmapImage = new BitmapImage();
 					bitmapImage.BeginInit();
 					// OnLoad reads the whole image during EndInit, and Freeze makes it read-only
@@ -32,7 +32,7 @@ namespace lordaTra.UI.RealTime
 					bitmapImage.UriSource = new Uri(uriString);
 					bitmapImage.EndInit();
 					bitmapImage.Freeze();
-					_imageList.Add(path, bitmapImage);
+					_imageList.Add(fileName, bitmapImage);
 				});
             }
         }

@@ -136,22 +136,22 @@ namespace lordaTra.UI.RealTime
             {
                 IEnumerable<DeviceViewModel> currentRxDevices = ViewModel.RxList.Where(rx => rx.GroupStatus == GroupStatus.CurrentTX);
 
-                foreach (GroupViewModel gr in ViewModel.GroupList)
+                foreach (GroupViewModel group in ViewModel.GroupList)
                 {
                     // This group is checked only when every receiver, offline ones included, is
                     // CurrentTX; an offline receiver is NoGroup and keeps it unchecked.
-                    if (gr.Source.Id == 255L)
+                    if (group.Source.Id == DeviceGroup.DefaultGroupID)
                     {
-                        gr.IsSelected = (ViewModel.RxList.Count == currentRxDevices.Count());
+                        group.IsSelected = (ViewModel.RxList.Count == currentRxDevices.Count());
                     }
                     else
                     {
                         // An empty group stays unchecked; otherwise a single member id absent from
                         // CurrentTX leaves it unchecked.
-                        bool isGroupChecked = gr.DeviceList.Count() != 0
-                            && !gr.Source.DeviceList.Any(id => currentRxDevices.Any(rx => rx.Source.Id == id) == false);
+                        bool isGroupChecked = group.DeviceList.Count() != 0
+                            && !group.Source.DeviceList.Any(id => currentRxDevices.Any(rx => rx.Source.Id == id) == false);
 
-                        gr.IsSelected = isGroupChecked;
+                        group.IsSelected = isGroupChecked;
                     }
                 }
             }
@@ -267,7 +267,7 @@ namespace lordaTra.UI.RealTime
             TransferManager.Instance.GetNodeListResponse -= OnGetNodeListResponse;
         }
 
-        private void ThrowGetNodeList(NodeInfo node)
+        private void RequestNodeList(NodeInfo node)
         {
             // A node update leads to a node-list request only when its MAC matches a listed
             // transmitter.
@@ -331,21 +331,21 @@ namespace lordaTra.UI.RealTime
 
             // Device events may arrive off the UI thread; Invoke runs the update on the dialog's
             // dispatcher and blocks until it finishes.
-            _dialog.Dispatcher.Invoke((Action)(() =>
+            _dialog.Dispatcher.Invoke(() =>
             {
                 UpdateGroupStatus(rxDevice);
                 rxDevice.ChangeSelectState(rxDevice.GroupStatus == GroupStatus.CurrentTX, DeviceViewModel.SelectRoot.Self);
 
                 AfterRxStatusUpdated();
-            }));
+            });
         }
 
         private void OnSelectedTxStatusChanged(object sender, EventArgs e)
         {
-            _dialog.Dispatcher.Invoke((Action)(() =>
+            _dialog.Dispatcher.Invoke(() =>
             {
                 UpdateDisplay();
-            }));
+            });
         }
 
         private void OnMasterNodeListDeviceUpdated(object sender, object data)
@@ -353,7 +353,7 @@ namespace lordaTra.UI.RealTime
             NodeInfo node = data as NodeInfo;
             if (node != null)
             {
-                ThrowGetNodeList(node);
+                RequestNodeList(node);
             }
         }
 

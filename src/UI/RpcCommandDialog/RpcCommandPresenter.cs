@@ -33,7 +33,7 @@ namespace lordaTra.UI.RpcCommandDialog
         private DeviceViewModel _currentDevice;
 
         private const int SupportFW_Major = 1;
-        private const int SupportFW_Miner1 = 6;
+        private const int SupportFW_Minor = 6;
 
         /// <summary>
         /// The first MV500T in the list, or null when there is none or ViewModel is not set.
@@ -42,9 +42,9 @@ namespace lordaTra.UI.RpcCommandDialog
         {
             get
             {
-                var x = ViewModel?.DeviceList;
-                if (x == null) return null;
-                return x.FirstOrDefault(model => model.Source.Model == DeviceModel.MV500T);
+                var deviceList = ViewModel?.DeviceList;
+                if (deviceList == null) return null;
+                return deviceList.FirstOrDefault(model => model.Source.Model == DeviceModel.MV500T);
             }
         }
 
@@ -415,11 +415,11 @@ namespace lordaTra.UI.RpcCommandDialog
         /// </summary>
         private bool IsSupportRealtimeMethod(string version)
         {
-            string[] vs = version.Split('.');
-            if (vs.Count() != 3) { return false; }
+            string[] parts = version.Split('.');
+            if (parts.Count() != 3) { return false; }
 
-            string major = vs[0];
-            string minor = vs[1];
+            string major = parts[0];
+            string minor = parts[1];
             int majorInt = 0;
             int minorInt = 0;
             if(!int.TryParse(major, out majorInt) || !int.TryParse(minor, out minorInt))
@@ -427,7 +427,7 @@ namespace lordaTra.UI.RpcCommandDialog
                 return false;
             }
 
-            return majorInt > SupportFW_Major || (majorInt == SupportFW_Major && minorInt >= SupportFW_Miner1);
+            return majorInt > SupportFW_Major || (majorInt == SupportFW_Major && minorInt >= SupportFW_Minor);
         }
 
         private void RealTime()
