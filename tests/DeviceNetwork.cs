@@ -51,14 +51,14 @@ namespace lordaTra.Tests
         /// Registers a discovered stand-in device as the add-device dialog and the device
         /// management page do: a Device made from its node, added to DeviceManager.
         /// </summary>
-        public static Device Register(StandInDevice standIn)
+        public static Device Register(StandInDevice standInDevice)
         {
             var dm = DeviceManager.Instance;
             NodeInfo node = null;
-            WaitUntil(() => (node = dm.GetNodeInfo(standIn.Mac)) != null, "node " + standIn.Mac + " discovered");
+            WaitUntil(() => (node = dm.GetNodeInfo(standInDevice.Mac)) != null, "node " + standInDevice.Mac + " discovered");
             Assert.True(dm.AddDevice(new Device(node)));
-            var device = dm.GetDevice(standIn.Mac);
-            WaitUntil(() => device.Version == standIn.Firmware, "device updated from its packets");
+            var device = dm.GetDevice(standInDevice.Mac);
+            WaitUntil(() => device.Version == standInDevice.Firmware, "device updated from its packets");
             return device;
         }
 

@@ -81,7 +81,7 @@ namespace lordaTra.Tests
             using (var responses = new Responses())
             {
                 var withMonitor = DeviceNetwork.Register(standIn.Devices[0]);
-                var without = DeviceNetwork.Register(standIn.Devices[1]);
+                var withoutMonitor = DeviceNetwork.Register(standIn.Devices[1]);
 
                 Transfer.MonitorPowerON(withMonitor);
                 Assert.Equal(TransferStatus.Complete, responses.Next(SxRpcCommand.CECControl, withMonitor).Result);
@@ -90,11 +90,11 @@ namespace lordaTra.Tests
                 Assert.Equal(TransferStatus.Complete, responses.Next(SxRpcCommand.CECControl, withMonitor).Result);
                 Assert.False(standIn.Devices[0].MonitorOn);
 
-                Transfer.MonitorPowerON(without);
-                Assert.Equal(TransferStatus.ErrMonitorUnconnected, responses.Next(SxRpcCommand.CECControl, without).Result);
+                Transfer.MonitorPowerON(withoutMonitor);
+                Assert.Equal(TransferStatus.ErrMonitorUnconnected, responses.Next(SxRpcCommand.CECControl, withoutMonitor).Result);
                 // The CEC job chained after the status check is dropped.
                 Thread.Sleep(500);
-                Assert.DoesNotContain(Transfer.Scheduler.JobList, job => ((MvdsRpc.Scheduler.SxRpcJob)job).Request.Node.MacAddr.ToString() == without.MACAddress);
+                Assert.DoesNotContain(Transfer.Scheduler.JobList, job => ((MvdsRpc.Scheduler.SxRpcJob)job).Request.Node.MacAddr.ToString() == withoutMonitor.MACAddress);
                 Assert.False(standIn.Devices[1].MonitorOn);
             }
         }

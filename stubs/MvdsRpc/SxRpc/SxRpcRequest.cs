@@ -111,10 +111,10 @@ namespace MvdsRpc.SxRpc
                 {
                     using (response)
                     {
-                        switch ((int)response.StatusCode)
+                        switch (response.StatusCode)
                         {
-                            case 401: return SxRpcResultCode.AuthFailed;
-                            case 409: return SxRpcResultCode.Rejected;
+                            case HttpStatusCode.Unauthorized: return SxRpcResultCode.AuthFailed;
+                            case HttpStatusCode.Conflict: return SxRpcResultCode.Rejected;
                             default: return SxRpcResultCode.InvalidResponse;
                         }
                     }
